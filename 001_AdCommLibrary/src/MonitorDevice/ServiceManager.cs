@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Timers;
+using AdCommLibrary.Cmd;
+using AdCommLibrary.Model;
+using ARUsbLibrary.AdbTool;
+using ToolsHelper.Tool;
+
+namespace AdCommLibrary.MonitorDevice
+{
+    /// <summary>
+    /// Waits until the helper app reports that its socket is listening, by watching logcat for its
+    /// tag, with a 20 s fallback timer.
+    /// </summary>
+    class ServiceManager
+    {
+        ShellCmd shellCmd;
+        public DeviceInfo deviceObject;
+
+        public event SocketPrepareCompleteHandler SocketPrepareCompleteEvent;
+        private Timer dTimer = null;
+        public delegate void SocketPrepareCompleteHandler(ServiceManager serviceManager);
+
+        public ServiceManager(DeviceInfo deviceInfo)
+        {
+            deviceObject = deviceInfo;
+        }
+
+        /// <summary>
+        /// Without a serial, logcat runs against the default device, which works only when a single
+        /// device is attached.
+        /// </summary>
+        public void WaitServiceSocket()
+        {
+            string serialNumber = deviceObject != null ? deviceObject.SerialNumber : "";
+            string filePath = Path.Combine(CommonTools.GetStartupPath(), "adb.exe");
+            string logParams = "";
+            if (string.IsNullOrEmpty(serialNumber))
+            {
+                logParams = "logcat -s calriVioAndroidTAG";
+            }
+            else
+            {
+                logParams = string.Format("-s {0} logcat -s calriVioAndroidTAG", serialNumber);
+            }
+
+            shellCmd = new ShellCmd();
+            shellCmd.cmdResultEvent += new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
+            shellCmd.AsyncCmdExcute(filePath, logParams);
+
+            StartWaitTime();
+        }
+
+        private void StartWaitTime()
+        {
+            this.dTimer = new System.Timers.Timer();
+            // After 20 s the completion event is raised even if no socket message was seen, so
+            // subscribers must not assume the socket is ready.
+            this.dTimer.Interval = 20000;// 20s
+            this.dTimer.Elapsed += new System.Timers.ElapsedEventHandler(Heart_Tick);
+            this.dTimer.Start();
+        }
+
+        /// <summary>
+        /// The timer is closed on its first tick, so this event is raised at most once from the
+        /// timer path.
+        /// </summary>
+        void Heart_Tick(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            if (dTimer != null)
+            {
+                dTimer.Close();
+            }
+            if (SocketPrepareCompleteEvent != null)
+            {
+                SocketPrepareCompleteEvent(this);
+            }
+        }
+
+        void shellCmd_cmdResultEvent(string cmdResult)
+        {
+            if (string.IsNullOrEmpty(cmdResult))
+            {
+                return;
+            }
+            //先杀死进行，再回调
+            if (cmdResult.Contains("calriVioAndroid_Socket_Listenning"))
+            {
+                // Both this path and the timer can raise SocketPrepareCompleteEvent if the timer
+                // fires before it is closed here.
+                AdbHelper.KillAdbProcess();
+
+                if (dTimer != null)
+                {
+                    dTimer.Close();
+                }
+                if (shellCmd != null)
+                {
+                    shellCmd.cmdResultEvent -= new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
+                }
+                if (SocketPrepareCompleteEvent != null)
+                {
+                    SocketPrepareCompleteEvent(this);
+                }
+            }
+        }
+    }
+}
