@@ -114,6 +114,17 @@ namespace Core.Tracing.GA4
                     language = Instance.GetCultureDomainName(),
                 },
             };
+            GA4AdditionalParameter additional = Instance.AdditionalParameterCallBack?.Invoke();
+            if (additional != null)
+            {
+                Instance.SourceView = additional.CurrentModule ?? Instance.SourceView;
+                Instance.DeviceModel = additional.AndroidModel ?? Instance.DeviceModel;
+                Instance.DeviceBrand = additional.DeviceBrand ?? Instance.DeviceBrand;
+                Instance.DeviceVersion = additional.AndroidVersion ?? Instance.DeviceVersion;
+                Instance.Language = additional.Language ?? Instance.Language;
+                et.Parmeter.language = Instance.GetCultureDomainName();
+            }
+
             // Optional fields are set only when non-empty; otherwise they keep their "" defaults
             // and still appear in the JSON.
             if (!string.IsNullOrEmpty(Instance.RootStatus))
@@ -131,6 +142,7 @@ namespace Core.Tracing.GA4
                 et.Parmeter.freeTrialPeriod = Instance.FreeTrialPeriod;
 
             model.Events.Add(et);
+            Instance.TestAction(Instance.WrapGoogleMessage(et));
             // Fire-and-forget: nothing waits on the task, and CommitGA swallows its exceptions.
             Task.Factory.StartNew(() =>
             {

@@ -30,7 +30,11 @@ namespace Core.Tracing.GA4.Utilities
             }
         }
 
-        private string url = $"https://www.google-analytics.com/mp/collect?measurement_id={GA4Service._measurementId}&api_secret={GA4Service._appKey}";
+        /// <summary>
+        /// The environment variable GA4_COLLECT_BASE, when set (e.g. "http://127.0.0.1:8765"),
+        /// replaces the collector's base address.
+        /// </summary>
+        private string url => $"{Environment.GetEnvironmentVariable("GA4_COLLECT_BASE") ?? "https://www.google-analytics.com"}/mp/collect?measurement_id={GA4Service._measurementId}&api_secret={GA4Service._appKey}";
 
         private GA4Core()
         {
