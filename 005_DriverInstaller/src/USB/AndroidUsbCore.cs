@@ -12,6 +12,7 @@ using System.Linq;
 using System.Management;
 using System.Text.RegularExpressions;
 using DriverInstaller.Utilities;
+using ARUsbLibrary;
 
 namespace DriverInstaller.USB
 {

@@ -4,7 +4,7 @@
 using System;
 using System.Linq;
 
-namespace DriverInstaller.USB
+namespace ARUsbLibrary
 {
     public class USBInfoManager
     {
