@@ -38,6 +38,18 @@ namespace PhoneManager.Tests
             return folder;
         }
 
+        /// <summary>Adds a phone whose companion app is installed and started, holding the given JSON files.</summary>
+        public string AddRunningPhone(string serial, params (string file, object content)[] files)
+        {
+            string folder = AddPhone(serial, "device", ARUsbLibrary.AdbTool.AdbHelper.PackageName);
+            foreach (var (file, content) in files)
+            {
+                File.WriteAllText(Path.Combine(folder, file), JsonConvert.SerializeObject(content));
+            }
+            Assert.True(ARUsbLibrary.AdbTool.AdbHelper.startApp(serial));
+            return folder;
+        }
+
         /// <summary>Writes a companion APK beside the program, declaring the given package.</summary>
         public static void WriteApk(string package)
         {

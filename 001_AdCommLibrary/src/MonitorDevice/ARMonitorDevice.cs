@@ -231,7 +231,7 @@ namespace AdCommLibrary.MonitorDevice
                 }
                 else
                 {
-                    foreach (SupportDeviceEnum teDevice in Enum.GetValues(typeof(SupportDeviceEnum)))
+                    foreach (SupportDeviceEnum teDevice in System.Enum.GetValues(typeof(SupportDeviceEnum)))
                     {
                         if (teDevice != SupportDeviceEnum.ALL && teDevice.ToString() == deviceType)
                         {
