@@ -5,7 +5,9 @@ import base64
 import glob
 import json
 import os
+import shutil
 import struct
+import zlib
 
 SIGNATURE = 0x70F0F0F0
 
@@ -97,7 +99,7 @@ def remove(folder, name, key, value):
     return "0000" if len(kept) < len(items) else "0003"
 
 
-def device(folder, action, params, conn):
+def device(folder, action, params, conn, fragment_len):
     info = load(folder, "device.json", {})
     if action == "SHAKEHAND":
         return "0000"
@@ -111,7 +113,7 @@ def device(folder, action, params, conn):
     return "0001"
 
 
-def contact(folder, action, params, conn):
+def contact(folder, action, params, conn, fragment_len):
     contacts = load(folder, "contacts.json", [])
     if action == "QUERY":
         return stream(conn, contacts)
@@ -133,7 +135,7 @@ def contact(folder, action, params, conn):
     return "0001"
 
 
-def sms(folder, action, params, conn):
+def sms(folder, action, params, conn, fragment_len):
     threads = load(folder, "sms.json", [])
     info = load(folder, "device.json", {})
     if action == "QUERY" and "attchmentId" in params:
@@ -163,7 +165,7 @@ def sms(folder, action, params, conn):
     return "0001"
 
 
-def calllog(folder, action, params, conn):
+def calllog(folder, action, params, conn, fragment_len):
     calls = load(folder, "calllog.json", [])
     if action == "QUERY":
         return listed(calls)
@@ -177,7 +179,7 @@ def calllog(folder, action, params, conn):
     return "0001"
 
 
-def calendar(folder, action, params, conn):
+def calendar(folder, action, params, conn, fragment_len):
     calendars = load(folder, "calendars.json", [])
     events = load(folder, "events.json", [])
     if action == "QUERY":
@@ -195,21 +197,154 @@ def calendar(folder, action, params, conn):
     return "0001"
 
 
-def log(folder, action, params, conn):
+def log(folder, action, params, conn, fragment_len):
     return listed(load(folder, "log.json", []))
 
 
-def permission(folder, action, params, conn):
+def permission(folder, action, params, conn, fragment_len):
     return "0000" if load(folder, "device.json", {}).get("permissionsGranted") else "0001"
 
 
-HANDLERS = {"DEVICE": device, "CONTACT": contact, "SMS": sms, "CALLLOG": calllog, "CALENDAR": calendar,
+STORAGE = "/storage/emulated/0"
+KINDS = {"IMAGE": ((".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp"), "Pictures"),
+         "VIDEO": ((".mp4", ".3gp", ".mkv", ".avi", ".mov", ".webm"), "Movies"),
+         "AUDIO": ((".mp3", ".m4a", ".aac", ".wav", ".ogg", ".flac"), "Music")}
+
+
+def local(folder, device_path):
+    return os.path.join(folder, "fs", device_path.lstrip("/"))
+
+
+def media_files(folder, extensions):
+    """The media store: files of the kind under the shared storage, hidden folders left out."""
+    root = local(folder, STORAGE)
+    found = []
+    for path, dirs, files in os.walk(root):
+        dirs[:] = sorted(d for d in dirs if not d.startswith("."))
+        for name in sorted(files):
+            if name.lower().endswith(extensions):
+                full = os.path.join(path, name)
+                device_path = STORAGE + "/" + os.path.relpath(full, root).replace(os.sep, "/")
+                found.append((str(zlib.crc32(device_path.encode("utf-8"))), name, device_path, os.stat(full)))
+    return found
+
+
+def send_file(conn, path):
+    """An export: the FileInfoData packet, then the raw bytes."""
+    if not os.path.isfile(path):
+        conn.sendall(packet(json.dumps({"code": "0003", "fileLen": 0})))
+        return
+    conn.sendall(packet(json.dumps({"code": "0008", "fileLen": os.path.getsize(path)})))
+    with open(path, "rb") as f:
+        for chunk in iter(lambda: f.read(65536), b""):
+            conn.sendall(chunk)
+
+
+def receive_fragment(conn, folder, params, fragment_len):
+    """One fragment of an import: appended to the file of its uniqueId, then acknowledged."""
+    os.makedirs(os.path.join(folder, ".incoming"), exist_ok=True)
+    with open(os.path.join(folder, ".incoming", os.path.basename(params["uniqueId"])), "ab") as f:
+        f.write(read_exact(conn, fragment_len))
+    conn.sendall(b"import_fragment_finished")
+
+
+def sync(folder, category, params):
+    """Ends an import: the received file goes into the kind's folder under a free name."""
+    part = os.path.join(folder, ".incoming", os.path.basename(params.get("uniqueId", "")))
+    if not os.path.isfile(part):
+        return "0001"
+    target_dir = local(folder, STORAGE + "/" + KINDS[category][1])
+    os.makedirs(target_dir, exist_ok=True)
+    name = os.path.basename(params.get("fileName") or params.get("audioName") or "import")
+    stem, ext = os.path.splitext(name)
+    count = 1
+    while os.path.exists(os.path.join(target_dir, name)):
+        name = "%s(%d)%s" % (stem, count, ext)
+        count += 1
+    shutil.move(part, os.path.join(target_dir, name))
+    return "0000"
+
+
+def delete_file(folder, *device_paths):
+    removed = False
+    for device_path in device_paths:
+        if device_path and os.path.isfile(local(folder, device_path)):
+            os.remove(local(folder, device_path))
+            removed = True
+    return "0000" if removed else "0003"
+
+
+def image(folder, action, params, conn, fragment_len):
+    if action == "QUERY" and params.get("tableName") == "thumbnails":
+        thumbs = os.path.join(local(folder, STORAGE), "DCIM", ".thumbnails")
+        items = [{"id": "t" + os.path.splitext(n)[0], "imageId": os.path.splitext(n)[0], "size": os.path.getsize(os.path.join(thumbs, n)),
+                  "url": STORAGE + "/DCIM/.thumbnails/" + n} for n in sorted(os.listdir(thumbs))] if os.path.isdir(thumbs) else []
+        return listed(items)
+    if action == "QUERY":
+        return listed([{"id": i, "name": n, "url": u, "size": st.st_size, "dateAdded": int(st.st_mtime),
+                        "dateModified": int(st.st_mtime)} for i, n, u, st in media_files(folder, KINDS["IMAGE"][0])])
+    if action in ("THUMBNAIL", "ExportFileBytes"):
+        paths = [params.get("thumbnailImagePath"), params.get("realImagePath")] if action == "THUMBNAIL" else [params.get("realImagePath")]
+        for path in paths:
+            if path and path != "0*#&" and os.path.isfile(local(folder, path)):
+                return file_bytes(local(folder, path))
+        return "0003"
+    if action == "DELETE":
+        return delete_file(folder, params.get("imageUrl"), params.get("thumbnailUrl"))
+    return media(folder, "IMAGE", action, params, conn, fragment_len)
+
+
+def media(folder, category, action, params, conn, fragment_len):
+    if action == "QUERY":
+        return listed([{"id": i, "name": n, "title": os.path.splitext(n)[0], "url": u, "size": st.st_size,
+                        "time": int(st.st_mtime)} for i, n, u, st in media_files(folder, KINDS[category][0])])
+    if action == "QUERY_DELETE":
+        return "0003"  # nothing in the recycle bin
+    if action == "EXPORT":
+        return send_file(conn, local(folder, params.get("sourcePath", "")))
+    if action == "IMPORT":
+        return receive_fragment(conn, folder, params, fragment_len)
+    if action == "SYNC":
+        return sync(folder, category, params)
+    if action == "DELETE":
+        return delete_file(folder, params.get("videoUrl"))
+    return "0001"
+
+
+def document(folder, action, params, conn, fragment_len):
+    if action == "EXPORT":
+        return send_file(conn, local(folder, params.get("sourcePath", "")))
+    path = params.get("Path", STORAGE)
+    if params.get("Kind"):
+        path = STORAGE + path
+    root = local(folder, path)
+    items = []
+    for current, dirs, files in os.walk(root):
+        dirs.sort()
+        parent = os.path.basename(current)
+        for name in dirs + sorted(files):
+            full = os.path.join(current, name)
+            items.append({"fileName": name, "filePath": path + "/" + os.path.relpath(full, root).replace(os.sep, "/"),
+                          "parentName": parent, "isFile": os.path.isfile(full),
+                          "fileSize": os.path.getsize(full) if os.path.isfile(full) else 0})
+    return stream(conn, items)
+
+
+def line(folder, action, params, conn, fragment_len):
+    path = local(folder, params.get("attachement_local_uri", ""))
+    if action == "EXPORT":
+        return send_file(conn, path)
+    return file_bytes(path) if os.path.isfile(path) else "0003"
+
+
+HANDLERS = {"IMAGE": image, "VIDEO": lambda *a: media(a[0], "VIDEO", *a[1:]), "AUDIO": lambda *a: media(a[0], "AUDIO", *a[1:]),
+            "DOUCMENT": document, "LINE": line, "DEVICE": device, "CONTACT": contact, "SMS": sms, "CALLLOG": calllog, "CALENDAR": calendar,
             "LOG": log, "RequestPermission": permission}
 
 
 def handle(conn, folder, fragment_len, content):
     command = json.loads(content)
     handler = HANDLERS.get(command.get("Category"))
-    reply = handler(folder, command.get("Action"), command.get("Params") or {}, conn) if handler else "0001"
+    reply = handler(folder, command.get("Action"), command.get("Params") or {}, conn, fragment_len) if handler else "0001"
     if reply is not None:
         conn.sendall(packet(reply))
