@@ -543,9 +543,8 @@ namespace AdCommLibrary.MonitorDevice
             {
                 startNum++;
                 ServiceManager serviceManager = new ServiceManager(deviceInfo);
-                // Calls the completion handler directly instead of waiting for the socket.
-                // WaitServiceSocket is not called here.
-                serviceManager_SocketPrepareCompleteEvent(serviceManager);
+                serviceManager.SocketPrepareCompleteEvent += serviceManager_SocketPrepareCompleteEvent;
+                serviceManager.WaitServiceSocket();
             }
             else
             {

@@ -62,6 +62,7 @@ namespace AdCommLibrary.Communicate.Permission
             if (_socket != null && !String.IsNullOrEmpty(_serialNumber))
             {
                 AdCommLibrary.AndroidSocket.MutilConnect.SocketFactory.getInstence().CloseDisposeSocket(_socket, _serialNumber);
+                _socket = null;
             }
         }
 

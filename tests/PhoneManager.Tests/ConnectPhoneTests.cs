@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using AdCommLibrary.Communicate.Permission;
+using AdCommLibrary.Model;
+using AdCommLibrary.MonitorDevice;
+using AdCommLibrary.Tools;
+using ARUsbLibrary;
+using ARUsbLibrary.AdbTool;
+using ARUsbLibrary.Model;
+using ToolsHelper.Tool;
+using Xunit;
+
+namespace PhoneManager.Tests
+{
+    [Collection("phone")]
+    public class ConnectPhoneTests
+    {
+        private readonly PhoneStub phones;
+
+        public ConnectPhoneTests(PhoneStub phones)
+        {
+            this.phones = phones;
+        }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        [Fact]
+        public void APluggedInPhoneGetsTheCompanionStartedAndIsReportedWithItsInfo()
+        {
+            string folder = phones.AddPhone("CONN1", "device");
+            File.WriteAllText(Path.Combine(folder, "device.json"), "{\"model\":\"Pixel\"}");
+            phones.AddRunningPhone("CONN2", ("storage.json", new object[] { new { name = "internal" } }));
+            PhoneStub.WriteApk(AdbHelper.PackageName);
+            ARMonitorDevice monitor = new ARMonitorDevice();
+            List<DeviceInfo> connected = new List<DeviceInfo>();
+            ManualResetEvent done = new ManualResetEvent(false);
+            monitor.ARDeviceConnectingEvent += device => { };
+            monitor.ARDeviceConnectedEvent += device => { lock (connected) connected.Add(device); done.Set(); };
+            monitor.RegisterDevicesMonitor(); // WMI is Windows-only: the watcher is not set up here
+
+            // what the USB arrival raises, then the adb check of the arrived phone
+            UsbDeviceInfo usb = new UsbDeviceInfo { Vid = "VID_18D1", Pid = "PID_4EE7", Serialnumber = "CONN1" };
+            Call(monitor, "deviceMonitor_DeviceConnectingEvent", usb);
+            bool listed = (bool)Call(typeof(ARMonitorDevice).GetField("_deviceMonitor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor),
+                "GetAdbDeviceStatus", "CONN1", "VID_18D1&PID_4EE7");
+            DeviceInfo second = new DeviceInfo { SerialNumber = "CONN2" };
+
+            Assert.True(listed);
+            Assert.True(done.WaitOne(30000));
+            DeviceInfo first = connected[0];
+            Assert.Equal("CONN1", first.SerialNumber);
+            Assert.Equal("VID_18D1&PID_4EE7", first.VPID);
+            Assert.Equal("CONN1", first.DeviceBaseData.phoneNumber);
+            Assert.Equal("0000", AdbHelper.checkWhetherInstallApp("CONN1"));
+            Assert.True(AdbHelper.CheckAPKIsRunning("CONN1"));
+            Assert.True(monitor.QueryDeviceDetailInfo(second));
+            Assert.Single(second.DeviceStorage);
+        }
+
+        [Fact]
+        public void PermissionAnswersOfAGrantingAndARefusingPhone()
+        {
+            phones.AddRunningPhone("GRANT1", ("device.json", new { permissionsGranted = true, defaultSmsApp = true }));
+            phones.AddRunningPhone("DENY1", ("device.json", new { permissionsGranted = false }));
+            Dictionary<string, List<string>> answers = new Dictionary<string, List<string>>();
+
+            foreach (string serial in new[] { "GRANT1", "DENY1" })
+            {
+                GrantedPermission permission = new GrantedPermission();
+                answers[serial] = new List<string>();
+                permission.PermissionResultEvent += answers[serial].Add;
+                Assert.True(permission.GetSocket(serial));
+                Assert.Equal(0, permission.CheckDevicePermisson());
+                Assert.Equal(0, permission.CheckIsSetSMSImport());
+                Assert.Equal(0, permission.CheckIsRoot());
+            }
+
+            Assert.Equal(new[] { "0000", "0000", "0001" }, answers["GRANT1"]);
+            Assert.Equal(new[] { "0001", "0001", "0001" }, answers["DENY1"]);
+            Assert.True(DeviceRunState.StartiMobieAPK("GRANT1"));
+        }
+
+        [Fact]
+        public void RootIsFoundOnlyWhereSuLiesAndUnsafeSerialsRunNothing()
+        {
+            string rooted = phones.AddPhone("ROOT1", "device");
+            Directory.CreateDirectory(Path.Combine(rooted, "fs", "system", "xbin"));
+            File.WriteAllText(Path.Combine(rooted, "fs", "system", "xbin", "su"), "");
+            string plain = phones.AddPhone("PLAIN1", "device");
+            Directory.CreateDirectory(Path.Combine(plain, "fs", "system", "bin"));
+            File.WriteAllText(Path.Combine(plain, "fs", "system", "bin", "sudo"), "");
+            Environment.SetEnvironmentVariable("PATH", CommonTools.GetStartupPath() + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            CheckRootStatus rootedCheck = new CheckRootStatus("");
+            CheckRootStatus plainCheck = new CheckRootStatus("/system/bin:/sbin");
+            CheckRootStatus unsafeCheck = new CheckRootStatus("");
+
+            rootedCheck.CheckDeviceRootStatus("ROOT1");
+            plainCheck.CheckDeviceRootStatus("PLAIN1");
+            unsafeCheck.CheckDeviceRootStatus("ROOT1\" & echo su & \"");
+
+            Assert.True(rootedCheck.IsRoot);
+            Assert.Equal("su", rootedCheck.RootName);
+            Assert.False(plainCheck.IsRoot);
+            Assert.False(unsafeCheck.IsRoot);
+        }
+    }
+}
