@@ -9,7 +9,6 @@ using DriverInstaller.Model;
 using ToolsHelper.SysLog;
 using DriverInstaller.Utilities;
 using DriverInstaller.ViewModel;
-using DriverInstaller.Window;
 using System;
 using System.Windows;
 using System.Linq;

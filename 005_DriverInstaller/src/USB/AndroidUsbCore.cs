@@ -13,6 +13,7 @@ using System.Management;
 using System.Text.RegularExpressions;
 using DriverInstaller.Utilities;
 using ARUsbLibrary;
+using ARUsbLibrary.Model;
 
 namespace DriverInstaller.USB
 {

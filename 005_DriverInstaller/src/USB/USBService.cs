@@ -62,7 +62,7 @@ namespace DriverInstaller.USB
            
         }
 
-        private static USBConnectInfo createUsbConnectInfo(PnPEntityInfo item)
+        private static USBConnectInfo createUsbConnectInfo(ARUsbLibrary.Model.UsbPnPEntityInfo item)
         {
             USBConnectInfo usbInfo = new USBConnectInfo()
             {

@@ -70,6 +70,7 @@ namespace DriverInstall.DownLoad
             }
             bool result = false;
             HttpWebResponse resp = null;
+            this.transferedByte = 0;
             try
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);

@@ -1,0 +1,30 @@
+using System.IO;
+using ARUsbLibrary;
+
+namespace DriverInstaller.Utilities
+{
+    /// <summary>
+    /// Which USB vendors are Android phone makers, and where downloads are kept.
+    /// </summary>
+    public class DeviceVIDIniManager
+    {
+        /// <summary>
+        /// True when the device id's VID belongs to a known Android phone maker.
+        /// </summary>
+        public static bool ReadIniValue(string pnpDeviceID)
+        {
+            DEVICEPVID.Instence().InitDeviceConfig();
+            return DEVICEPVID.Instence().CheckIsAndroidDevice(pnpDeviceID);
+        }
+
+        /// <summary>
+        /// The folder, created when missing, where the config plist and the driver archive are downloaded.
+        /// </summary>
+        public static string GetTempPath()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "DriverInstaller");
+            Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+}

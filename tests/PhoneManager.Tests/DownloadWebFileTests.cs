@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DriverInstall.DownLoad;
+using Xunit;
+
+namespace PhoneManager.Tests
+{
+    public class DownloadWebFileTests
+    {
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>Serves the files by name until disposed; other names get 404.</summary>
+        private static HttpListener Serve(int port, Dictionary<string, byte[]> files)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    byte[] body;
+                    if (files.TryGetValue(context.Request.Url.AbsolutePath.Trim('/'), out body))
+                    {
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        [Fact]
+        public void ConfigAndDriverDownloadWholeThroughOneDownloader()
+        {
+            int port = FreePort();
+            byte[] config = Enumerable.Range(0, 1500).Select(i => (byte)i).ToArray();
+            byte[] driver = Enumerable.Range(0, 5000000).Select(i => (byte)(i * 7)).ToArray();
+            string folder = Path.Combine(Path.GetTempPath(), "dl-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DownloadWebFile downloader = new DownloadWebFile();
+            List<double> progress = new List<double>();
+            List<bool> completed = new List<bool>();
+            downloader.progressValue += progress.Add;
+            downloader.progressCompleted += (checkedFile, success, path) => completed.Add(checkedFile && success);
+
+            using (Serve(port, new Dictionary<string, byte[]> { { "config.plist", config }, { "driver.7z", driver } }))
+            {
+                Assert.True(downloader.DownlodToPC(Path.Combine(folder, "config.plist"), "http://127.0.0.1:" + port + "/config.plist"));
+                Assert.True(downloader.DownlodToPC(Path.Combine(folder, "driver.7z"), "http://127.0.0.1:" + port + "/driver.7z"));
+            }
+
+            Assert.Equal(config, File.ReadAllBytes(Path.Combine(folder, "config.plist")));
+            Assert.Equal(driver, File.ReadAllBytes(Path.Combine(folder, "driver.7z")));
+            Assert.Equal(new[] { true, true }, completed);
+            Assert.Equal(100, progress.Last());
+        }
+
+        [Fact]
+        public void AMissingFileOrNoServerFailsWithoutAFile()
+        {
+            int port = FreePort();
+            string target = Path.Combine(Path.GetTempPath(), "dl-" + Guid.NewGuid().ToString("N") + ".7z");
+            DownloadWebFile downloader = new DownloadWebFile();
+
+            using (Serve(port, new Dictionary<string, byte[]>()))
+            {
+                Assert.False(downloader.DownlodToPC(target, "http://127.0.0.1:" + port + "/driver.7z"));
+            }
+            Assert.False(downloader.DownlodToPC(target, "http://127.0.0.1:" + FreePort() + "/driver.7z"));
+            Assert.False(File.Exists(target));
+        }
+    }
+}
