@@ -1,0 +1,91 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using AndroidSqliteDAO.AndroidDataBaseDAl;
+using AndroidSqliteDAO.Model.InfomationModel;
+using Xunit;
+
+namespace PhoneManager.Tests
+{
+    public class AndroidSqliteDAOTests
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "dao-" + Guid.NewGuid().ToString("N"));
+
+        public AndroidSqliteDAOTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        /// <summary>Runs the statements on a new database file in the backup folder, secure_delete off.</summary>
+        private string MakeDatabase(string name, params string[] statements)
+        {
+            string path = Path.Combine(folder, name);
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + path))
+            {
+                connection.Open();
+                foreach (string sql in new[] { "PRAGMA secure_delete = OFF" }.Concat(statements))
+                {
+                    using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                    {
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+            SQLiteConnection.ClearAllPools();
+            return path;
+        }
+
+        [Fact]
+        public void ADeletedCallComesBackWithItsValues()
+        {
+            MakeDatabase("calllog.db",
+                "CREATE TABLE calls (_id INTEGER PRIMARY KEY, number TEXT, date INTEGER, duration INTEGER, type INTEGER, name TEXT)",
+                "INSERT INTO calls (number, date, duration, type, name) VALUES ('5550101', 1700000000000, 30, 1, 'Ann')",
+                "INSERT INTO calls (number, date, duration, type, name) VALUES ('5550102', 1700000100000, 45, 2, 'Bob')",
+                "INSERT INTO calls (number, date, duration, type, name) VALUES ('5550103', 1700000200000, 0, 3, 'Cid')",
+                "DELETE FROM calls WHERE name = 'Bob'");
+            CallHistoryDBDAL dal = new CallHistoryDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            Assert.True(dal.QueryDataBaseDelData());
+
+            var call = Assert.Single(dal.CallHistoryDelItemList);
+            Assert.Equal("5550102", call.Address);
+            Assert.Equal("Bob", call.Name);
+            Assert.Equal(1700000100000, call.Date);
+            Assert.Equal(CallingFlags.OutgoingCall, call.CallingType);
+        }
+
+        [Fact]
+        public void CalendarGivesLiveEventsAndTheDeletedOneWithItsCalendar()
+        {
+            MakeDatabase("calendar.db",
+                "CREATE TABLE Calendars (_id INTEGER PRIMARY KEY, name TEXT, calendar_displayName TEXT, account_name TEXT, account_type TEXT)",
+                "INSERT INTO Calendars VALUES (1, 'home', 'Home', 'owner@example.com', 'com.google')",
+                "CREATE TABLE Events (_id INTEGER PRIMARY KEY, calendar_id INTEGER, title TEXT, description TEXT, allDay INTEGER, dtstart INTEGER, dtend INTEGER)",
+                "INSERT INTO Events (calendar_id, title, description, allDay, dtstart, dtend) VALUES (1, 'Dentist', 'check-up', 0, 1700000000000, 1700003600000)",
+                "INSERT INTO Events (calendar_id, title, description, allDay, dtstart, dtend) VALUES (1, 'Birthday party', 'bring cake', 0, 1700100000000, 1700107200000)",
+                "INSERT INTO Events (calendar_id, title, description, allDay, dtstart, dtend) VALUES (1, 'Standup', 'daily', 0, 1700200000000, 1700200900000)",
+                "DELETE FROM Events WHERE title = 'Birthday party'");
+            CalendarDBDAL dal = new CalendarDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            Assert.True(dal.QueryDataBaseDelData());
+
+            Assert.Equal(new[] { "Birthday party", "Dentist", "Standup" }, dal.CalendarDelItemList.Select(e => e.Summary).OrderBy(t => t));
+            var party = dal.CalendarDelItemList.Single(e => e.Summary == "Birthday party");
+            Assert.Equal("bring cake", party.Description);
+            Assert.Equal(1700100000000, party.StartTime);
+            Assert.Equal(1700107200000, party.EndTime);
+            Assert.Equal(1, party.CalendarId);
+        }
+
+        [Fact]
+        public void AMissingDatabaseIsNotOpened()
+        {
+            Assert.False(new CalendarDBDAL().InitNormalDataBase(folder));
+            Assert.False(new CallHistoryDBDAL().InitNormalDataBase(folder));
+        }
+    }
+}
