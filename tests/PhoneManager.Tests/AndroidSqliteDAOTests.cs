@@ -82,6 +82,31 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void ContactsMergeLiveAndDeletedRowsPerRawContact()
+        {
+            MakeDatabase("contacts2.db",
+                "CREATE TABLE mimetypes (_id INTEGER PRIMARY KEY, mimetype TEXT)",
+                "INSERT INTO mimetypes VALUES (5, 'vnd.android.cursor.item/phone_v2'), (7, 'vnd.android.cursor.item/name')",
+                "CREATE TABLE data (_id INTEGER PRIMARY KEY, mimetype_id INTEGER, raw_contact_id INTEGER, data1 TEXT, data2 TEXT, data3 TEXT, data7 TEXT, data8 TEXT, data9 TEXT, data10 TEXT)",
+                "INSERT INTO data (mimetype_id, raw_contact_id, data1, data2, data3) VALUES (7, 1, 'Ann Lee', 'Lee', 'Ann')",
+                "INSERT INTO data (mimetype_id, raw_contact_id, data1, data2) VALUES (5, 1, '5550101', '2')",
+                "INSERT INTO data (mimetype_id, raw_contact_id, data1, data2, data3) VALUES (7, 2, 'Bob Day', 'Day', 'Bob')",
+                "INSERT INTO data (mimetype_id, raw_contact_id, data1, data2) VALUES (5, 2, '5550102', '2')",
+                "DELETE FROM data WHERE raw_contact_id = 2");
+            ContactDBDAL dal = new ContactDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            Assert.True(dal.QueryDataBaseDelData());
+
+            Assert.Equal(2, dal.ContactDelItemList.Count);
+            var bob = dal.ContactDelItemList.Single(c => c.RawContactId == 2);
+            Assert.Equal("Bob Day", bob.ContactName);
+            Assert.Equal("5550102", bob.PhoneNumber.Single().Value);
+            var ann = dal.ContactDelItemList.Single(c => c.RawContactId == 1);
+            Assert.Equal("5550101", ann.PhoneNumber.Single().Value);
+        }
+
+        [Fact]
         public void AMissingDatabaseIsNotOpened()
         {
             Assert.False(new CalendarDBDAL().InitNormalDataBase(folder));

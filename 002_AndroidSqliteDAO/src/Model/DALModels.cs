@@ -109,24 +109,27 @@ namespace AndroidSqliteDAO.Model
         [PropertyMapping("data1")]
         public string ContactValue { get; set; }
         [PropertyMapping("data2")]
-        public string Data2 { get; set; }
-        [PropertyMapping("data3")]
-        public string Data3 { get; set; }
-        [PropertyMapping("data7")]
-        public string Data7 { get; set; }
-        [PropertyMapping("data8")]
-        public string Data8 { get; set; }
-        [PropertyMapping("data9")]
-        public string Data9 { get; set; }
-        [PropertyMapping("data10")]
-        public string Data10 { get; set; }
-        public string ContactName { get; set; }
-        public string FirstName { get; set; }
         public string LastName { get; set; }
+        [PropertyMapping("data3")]
+        public string FirstName { get; set; }
+        [PropertyMapping("data7")]
+        public string City { get; set; }
+        [PropertyMapping("data8")]
+        public string Province { get; set; }
+        [PropertyMapping("data9")]
+        public string PostCode { get; set; }
+        [PropertyMapping("data10")]
+        public string Country { get; set; }
+        /// <summary>data2 of the row: the family name on a name row.</summary>
+        public string Data2 { get { return LastName; } }
+        /// <summary>data3 of the row: the given name on a name row.</summary>
+        public string Data3 { get { return FirstName; } }
+        public string ContactName { get; set; }
         public string NickName { get; set; }
         public string Note { get; set; }
         public string Organization { get; set; }
         public string Identity { get; set; }
+        public string Sip_address { get; set; }
         public List<ContactValueModel> PhoneNumber { get; set; } = new List<ContactValueModel>();
         public List<ContactValueModel> EmailAddress { get; set; } = new List<ContactValueModel>();
         public List<ContactValueModel> ImAddress { get; set; } = new List<ContactValueModel>();
@@ -134,11 +137,6 @@ namespace AndroidSqliteDAO.Model
         public List<ContactValueModel> RelationsDatas { get; set; } = new List<ContactValueModel>();
         public List<ContactValueModel> EventDatas { get; set; } = new List<ContactValueModel>();
         public List<ContactPostalAddress> Postal_address { get; set; } = new List<ContactPostalAddress>();
-        public string Sip_address { get; set; }
-        public string City { get; set; }
-        public string Country { get; set; }
-        public string PostCode { get; set; }
-        public string Province { get; set; }
     }
 
     public class ContactValueModel

@@ -298,12 +298,20 @@ namespace AndroidSqliteDAO.Utility
             }
         }
 
-        /// <summary>Tries a record with an intact header at every offset of the region.</summary>
+        /// <summary>
+        /// Tries at every offset of the region a record with an intact header, or a freed cell
+        /// whose first four bytes hold a freeblock's next pointer and size.
+        /// </summary>
         private void CarveRegion(byte[] data, int start, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
         {
             for (int p = start; p < end - 1; p++)
             {
                 int next = TryRecord(data, p, end, key + "o" + (p - start), info, care, careCount, found);
+                int size = ReadUInt16(data, p + 2);
+                if (next == 0 && size >= 6 && p + size <= end)
+                {
+                    next = TryFreedCell(data, p, p + size, key + "d" + (p - start), info, care, careCount, found);
+                }
                 if (next > p)
                 {
                     p = next - 1;
@@ -311,12 +319,20 @@ namespace AndroidSqliteDAO.Utility
             }
         }
 
-        /// <summary>
-        /// A freed cell: its first four bytes now hold the freeblock's next pointer and size, which
-        /// covers the payload length, the rowid and the record header's first bytes. The lost
-        /// header bytes are rebuilt from the table's column count and the freeblock's size.
-        /// </summary>
+        /// <summary>A freeblock: the freed cell at its start, then what else lies in it.</summary>
         private void CarveFreeblock(byte[] data, int start, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
+        {
+            int next = TryFreedCell(data, start, end, key, info, care, careCount, found);
+            CarveRegion(data, next > 0 ? next : start + 4, end, key + "n", info, care, careCount, found);
+        }
+
+        /// <summary>
+        /// A freed cell at start: its first four bytes now hold the freeblock's next pointer and
+        /// size, which covers the payload length, the rowid and the record header's first bytes.
+        /// The lost header bytes are rebuilt from the table's column count (a lost first serial
+        /// type is the NULL of an INTEGER PRIMARY KEY column). The offset after the record, or 0.
+        /// </summary>
+        private int TryFreedCell(byte[] data, int start, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
         {
             for (int prefix = 2; prefix <= 5; prefix++)
             {
@@ -324,9 +340,10 @@ namespace AndroidSqliteDAO.Utility
                 int lost = start + 4 - (record + 1);
                 if (lost < 0)
                 {
-                    if (TryRecord(data, record, end, key, info, care, careCount, found) > 0)
+                    int next = TryRecord(data, record, end, key, info, care, careCount, found);
+                    if (next > 0)
                     {
-                        return;
+                        return next;
                     }
                     continue;
                 }
@@ -350,12 +367,13 @@ namespace AndroidSqliteDAO.Utility
                 {
                     continue;
                 }
-                if (Decode(data, p, end, types, key, info, care, careCount, found) > 0)
+                int after = Decode(data, p, end, types, key, info, care, careCount, found);
+                if (after > 0)
                 {
-                    return;
+                    return after;
                 }
             }
-            CarveRegion(data, start + 4, end, key, info, care, careCount, found);
+            return 0;
         }
 
         /// <summary>A record whose header is whole at p; the offset after it, or 0 when there is none.</summary>
