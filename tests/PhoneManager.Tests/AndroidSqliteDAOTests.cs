@@ -107,6 +107,32 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void DeletedSmsComeBackFromTheDatabaseAndFromItsJournal()
+        {
+            MakeDatabase("mmssms.db",
+                "PRAGMA journal_mode = PERSIST",
+                "CREATE TABLE sms (_id INTEGER PRIMARY KEY, thread_id INTEGER, address TEXT, date INTEGER, read INTEGER, seen INTEGER, type INTEGER, body TEXT)",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (1, '+15550101', 1700000000000, 1, 1, 1, 'See you at noon')",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (1, '+15550101', 1700000100000, 1, 1, 2, 'Running late, sorry')",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (2, '+15550102', 1700000200000, 0, 0, 1, 'Your parcel has shipped')",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (2, '+15550102', 1700000300000, 1, 1, 1, 'Parcel delivered')",
+                "DELETE FROM sms WHERE body = 'Running late, sorry'",
+                // this one is wiped from the database file; only the journal keeps its page as it was
+                "PRAGMA secure_delete = ON",
+                "DELETE FROM sms WHERE body = 'Your parcel has shipped'");
+            Assert.True(File.Exists(Path.Combine(folder, "mmssms.db-journal")));
+            SMSDBDAL dal = new SMSDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            dal.QueryDataBaseDelData();
+
+            var messages = dal.SMSDelItemList.SelectMany(chat => chat.MessageList).ToList();
+            Assert.Equal(new[] { "Running late, sorry", "Your parcel has shipped" }, messages.Select(m => m.SmsText).OrderBy(t => t));
+            Assert.Equal(1700000100000, messages.Single(m => m.SmsText == "Running late, sorry").Date);
+            Assert.Contains(dal.SMSDelItemList, chat => chat.Address == "+15550102");
+        }
+
+        [Fact]
         public void AMissingDatabaseIsNotOpened()
         {
             Assert.False(new CalendarDBDAL().InitNormalDataBase(folder));

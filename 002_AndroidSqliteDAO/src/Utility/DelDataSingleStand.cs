@@ -14,6 +14,7 @@ namespace AndroidSqliteDAO.Utility
     /// the unallocated space of the table's leaf pages, in freelist pages, and in the page images of
     /// a rollback journal. Rows equal to a live row are left out. Each found row goes to the
     /// callback as JSON: a key per row mapped to its columns {columnIndex, vKind, data as hex text}.
+    /// The scans return true when they ran, false when the table is missing or the file unreadable.
     /// </summary>
     public class DelDataSingleStand
     {
@@ -79,31 +80,47 @@ namespace AndroidSqliteDAO.Utility
                 else
                 {
                     byte[] journal = File.ReadAllBytes(journalPath);
+                    // A journal kept after its commit (PERSIST) has its header zeroed: the page
+                    // size is then the database's and the first record starts at a sector boundary.
                     bool hasHeader = journal.Length >= 28 && ReadUInt32(journal, 0) == 0xd9d505f9 && ReadUInt32(journal, 4) == 0x20a163d7;
-                    int sector = hasHeader ? (int)ReadUInt32(journal, 20) : 512;
                     int journalPageSize = hasHeader && ReadUInt32(journal, 24) > 0 ? (int)ReadUInt32(journal, 24) : pageSize;
                     int dbPageCount = db.Length / pageSize;
-                    for (long offset = sector; offset + 4 + journalPageSize <= journal.Length; offset += 8 + journalPageSize)
+                    List<int> sectors = new List<int>();
+                    if (hasHeader)
                     {
-                        int page = (int)ReadUInt32(journal, (int)offset);
-                        if (page == 0)
+                        sectors.Add((int)ReadUInt32(journal, 20));
+                    }
+                    else
+                    {
+                        for (int sector = 512; sector <= 65536; sector *= 2)
                         {
-                            break;
+                            sectors.Add(sector);
                         }
-                        if (!tablePages.Contains(page) && !freePages.Contains(page) && page <= dbPageCount)
+                    }
+                    foreach (int sector in sectors)
+                    {
+                        for (long offset = sector; offset + 4 + journalPageSize <= journal.Length; offset += 8 + journalPageSize)
                         {
-                            continue;
+                            int page = (int)ReadUInt32(journal, (int)offset);
+                            if (page == 0 || page > dbPageCount + 1000)
+                            {
+                                break;
+                            }
+                            if (!tablePages.Contains(page) && !freePages.Contains(page) && page <= dbPageCount)
+                            {
+                                continue;
+                            }
+                            byte[] image = new byte[journalPageSize];
+                            Array.Copy(journal, offset + 4, image, 0, journalPageSize);
+                            CarvePage(image, 0, page == 1 ? 100 : 0, journalPageSize - db[20], "j" + sector + "_" + page, info, care, careCount, found, true);
                         }
-                        byte[] image = new byte[journalPageSize];
-                        Array.Copy(journal, offset + 4, image, 0, journalPageSize);
-                        CarvePage(image, 0, page == 1 ? 100 : 0, journalPageSize - db[20], "j" + page, info, care, careCount, found, true);
                     }
                 }
                 if (found.Count > 0 && callback != null)
                 {
                     callback(JsonConvert.SerializeObject(found));
                 }
-                return found.Count > 0;
+                return true;
             }
             catch (Exception ex)
             {
