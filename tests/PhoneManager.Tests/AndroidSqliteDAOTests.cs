@@ -133,6 +133,35 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void WhatsAppChatsHoldLiveAndDeletedMessagesAndContactsMatch()
+        {
+            const string columns = "_id INTEGER PRIMARY KEY, key_remote_jid TEXT, key_from_me INTEGER, key_id TEXT, status INTEGER, data TEXT, timestamp INTEGER, media_url TEXT, media_mime_type TEXT, media_wa_type INTEGER, media_size INTEGER, media_name TEXT, media_caption TEXT, media_hash TEXT, thumb_image TEXT, remote_resource TEXT";
+            const string insert = "INSERT INTO messages (key_remote_jid, key_from_me, key_id, status, data, timestamp, media_wa_type) VALUES ";
+            MakeDatabase("msgstore.db",
+                "CREATE TABLE chat_list (_id INTEGER PRIMARY KEY, key_remote_jid TEXT, subject TEXT, creation INTEGER, sort_timestamp INTEGER, last_message_table_id INTEGER)",
+                "INSERT INTO chat_list (key_remote_jid, sort_timestamp) VALUES ('15550101@s.whatsapp.net', 1700000300000)",
+                "CREATE TABLE messages (" + columns + ")",
+                insert + "('15550101@s.whatsapp.net', 0, 'k1', 0, 'Are we still on for Friday?', 1700000100000, 0)",
+                insert + "('15550101@s.whatsapp.net', 1, 'k2', 0, 'Yes, 7pm at the usual place', 1700000200000, 0)",
+                insert + "('15550101@s.whatsapp.net', 0, 'k3', 0, 'Great, see you there', 1700000300000, 0)",
+                "DELETE FROM messages WHERE key_id = 'k2'");
+            MakeDatabase("wa.db",
+                "CREATE TABLE wa_contacts (_id INTEGER PRIMARY KEY, jid TEXT, status TEXT, number TEXT, display_name TEXT, is_whatsapp_user INTEGER)",
+                "INSERT INTO wa_contacts (jid, status, number, display_name, is_whatsapp_user) VALUES ('15550101@s.whatsapp.net', 'Hey there', '+15550101', 'Ann', 1), ('15550199@s.whatsapp.net', NULL, '+15550199', 'Not a user', 0)");
+            WhatsAppDBDAL dal = new WhatsAppDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            Assert.True(dal.QueryDataBaseData());
+
+            var chat = Assert.Single(dal.WAChatItemList);
+            Assert.Equal(3, chat.MsgModelList.Count);
+            var deleted = Assert.Single(chat.MsgModelList, m => m.IsDeleted);
+            Assert.Equal("Yes, 7pm at the usual place", deleted.MsgText);
+            Assert.Equal(1700000200000, deleted.MsgDate);
+            Assert.Equal("Ann", Assert.Single(dal.MatchContactName()).DisplayName);
+        }
+
+        [Fact]
         public void AMissingDatabaseIsNotOpened()
         {
             Assert.False(new CalendarDBDAL().InitNormalDataBase(folder));
