@@ -162,6 +162,33 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void LineOneToOneChatHoldsLiveAndDeletedMessagesWithTheContactName()
+        {
+            const string insert = "INSERT INTO chat_history (type, chat_id, from_mid, content, created_time, attachement_type) VALUES ";
+            MakeDatabase("naver_line",
+                "CREATE TABLE chat (chat_id TEXT, owner_mid TEXT, last_message TEXT, last_created_time TEXT, type INTEGER)",
+                "INSERT INTO chat VALUES ('u100', 'u100', 'Thanks!', '1700000300000', 1)",
+                "CREATE TABLE chat_member (chat_id TEXT, mid TEXT, created_time TEXT)",
+                "CREATE TABLE contacts (m_id TEXT, name TEXT, server_name TEXT, addressbook_name TEXT, picture_path TEXT)",
+                "INSERT INTO contacts VALUES ('u100', 'Ann', 'Ann L.', 'Ann Lee', NULL)",
+                "CREATE TABLE chat_history (id INTEGER PRIMARY KEY, type INTEGER, chat_id TEXT, from_mid TEXT, content TEXT, created_time TEXT, delivered_time TEXT, location_name TEXT, location_address TEXT, attachement_image INTEGER, attachement_type INTEGER, attachement_local_uri TEXT)",
+                insert + "(1, 'u100', 'u100', 'Can you send the photos?', '1700000100000', 0)",
+                insert + "(1, 'u100', NULL, 'Sending them tonight', '1700000200000', 0)",
+                insert + "(1, 'u100', 'u100', 'Thanks!', '1700000300000', 0)",
+                "DELETE FROM chat_history WHERE content = 'Sending them tonight'");
+            LineDBDAL dal = new LineDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            dal.QueryDataBaseData();
+            dal.QueryDataBaseDelData();
+
+            var chat = Assert.Single(dal.LineChatItemList);
+            Assert.Contains("Ann", chat.ContactNames);
+            Assert.Equal(new[] { "Can you send the photos?", "Sending them tonight", "Thanks!" }, chat.MsgModelList.Select(m => m.MsgText).OrderBy(t => t));
+            Assert.Equal("1700000200000", chat.MsgModelList.Single(m => m.MsgText == "Sending them tonight").MsgDate);
+        }
+
+        [Fact]
         public void AMissingDatabaseIsNotOpened()
         {
             Assert.False(new CalendarDBDAL().InitNormalDataBase(folder));
