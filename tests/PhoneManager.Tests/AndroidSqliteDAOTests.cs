@@ -189,6 +189,30 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void GoogleMessagesGiveTheDeletedPartWithItsConversation()
+        {
+            MakeDatabase("bugle_db",
+                "CREATE TABLE conversations (_id INTEGER PRIMARY KEY, sms_thread_id INTEGER, name TEXT)",
+                "INSERT INTO conversations VALUES (4, 12, 'Ann')",
+                "CREATE TABLE messages (_id INTEGER PRIMARY KEY, conversation_id INTEGER, received_timestamp INTEGER, message_status INTEGER)",
+                "INSERT INTO messages (conversation_id, received_timestamp, message_status) VALUES (4, 1700000100000, 100), (4, 1700000200000, 1)",
+                "CREATE TABLE parts (_id INTEGER PRIMARY KEY, message_id INTEGER, conversation_id INTEGER, text TEXT, timestamp INTEGER, content_type TEXT)",
+                "INSERT INTO parts (message_id, conversation_id, text, timestamp, content_type) VALUES (1, 4, 'Lunch tomorrow?', 1700000100000, 'text/plain')",
+                "INSERT INTO parts (message_id, conversation_id, text, timestamp, content_type) VALUES (2, 4, 'Sure, at one', 1700000200000, 'text/plain')",
+                "DELETE FROM parts WHERE message_id = 2");
+            SMSDBDAL dal = new SMSDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(folder));
+            dal.QueryDataBaseDelData();
+
+            var chat = Assert.Single(dal.SMSDelItemList);
+            Assert.Equal(4, chat.ConversationId);
+            var message = Assert.Single(chat.MessageList);
+            Assert.Equal("Sure, at one", message.SmsText);
+            Assert.Equal(1700000200000, message.Date);
+        }
+
+        [Fact]
         public void AMissingDatabaseIsNotOpened()
         {
             Assert.False(new CalendarDBDAL().InitNormalDataBase(folder));
