@@ -52,7 +52,7 @@ namespace PhoneManager.Tests
             DeviceInfo second = new DeviceInfo { SerialNumber = "CONN2" };
 
             Assert.True(listed);
-            Assert.True(done.WaitOne(30000));
+            Assert.True(done.WaitOne(15000)); // the companion's logcat line, not the 20 s fallback
             DeviceInfo first = connected[0];
             Assert.Equal("CONN1", first.SerialNumber);
             Assert.Equal("VID_18D1&PID_4EE7", first.VPID);

@@ -56,17 +56,18 @@ namespace AdCommLibrary.Cmd
         /// <param name="paramsStr">命令参数</param>
         public void AsyncCmdExcute(string filename, string paramsStr)
         {
-            using (Process process = new Process())
-            {
-                process.StartInfo.FileName = filename;
-                process.StartInfo.Arguments = paramsStr;
-                process.StartInfo.UseShellExecute = false;
-                process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.RedirectStandardOutput = true;
-                process.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
-                process.Start();
-                process.BeginOutputReadLine();
-            }
+            // Not disposed here: disposing stops the asynchronous read, and no output would arrive.
+            Process process = new Process();
+            process.StartInfo.FileName = filename;
+            process.StartInfo.Arguments = paramsStr;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
+            process.EnableRaisingEvents = true;
+            process.Exited += (sender, e) => process.Dispose();
+            process.Start();
+            process.BeginOutputReadLine();
         }
 
 
