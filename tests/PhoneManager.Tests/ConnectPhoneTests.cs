@@ -64,6 +64,21 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void APhoneOfAnotherMakerIsRefusedWithItsReason()
+        {
+            DEVICEPVID.Instence().InitDeviceConfig();
+            ARMonitorDevice monitor = new ARMonitorDevice(SupportDeviceEnum.SAMSUNG);
+            List<string> errors = new List<string>();
+            monitor.ARDeviceConnectErrorEvent += (message, code, level) => errors.Add(code);
+
+            Call(monitor, "deviceMonitor_ConnectedEvent", "PIXEL1", "VID_18D1&PID_4EE7");
+            Call(monitor, "deviceMonitor_ConnectedEvent", "MI1", "VID_2717&PID_FF48");
+            Call(monitor, "deviceMonitor_ConnectedEvent", "GALAXY1", "VID_04E8&PID_6860");
+
+            Assert.Equal(new[] { "MISMATCHED", "NOTSUPPORTDEVICE" }, errors);
+        }
+
+        [Fact]
         public void PermissionAnswersOfAGrantingAndARefusingPhone()
         {
             phones.AddRunningPhone("GRANT1", ("device.json", new { permissionsGranted = true, defaultSmsApp = true }));
