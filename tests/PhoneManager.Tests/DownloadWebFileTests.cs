@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using DriverInstall.DownLoad;
 using Xunit;
@@ -12,15 +11,6 @@ namespace PhoneManager.Tests
 {
     public class DownloadWebFileTests
     {
-        private static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         /// <summary>Serves the files by name until disposed; other names get 404.</summary>
         private static HttpListener Serve(int port, Dictionary<string, byte[]> files)
         {
@@ -52,7 +42,7 @@ namespace PhoneManager.Tests
         [Fact]
         public void ConfigAndDriverDownloadWholeThroughOneDownloader()
         {
-            int port = FreePort();
+            int port = Network.FreePort();
             byte[] config = Enumerable.Range(0, 1500).Select(i => (byte)i).ToArray();
             byte[] driver = Enumerable.Range(0, 5000000).Select(i => (byte)(i * 7)).ToArray();
             string folder = Path.Combine(Path.GetTempPath(), "dl-" + Guid.NewGuid().ToString("N"));
@@ -78,7 +68,7 @@ namespace PhoneManager.Tests
         [Fact]
         public void AMissingFileOrNoServerFailsWithoutAFile()
         {
-            int port = FreePort();
+            int port = Network.FreePort();
             string target = Path.Combine(Path.GetTempPath(), "dl-" + Guid.NewGuid().ToString("N") + ".7z");
             DownloadWebFile downloader = new DownloadWebFile();
 
@@ -86,7 +76,7 @@ namespace PhoneManager.Tests
             {
                 Assert.False(downloader.DownlodToPC(target, "http://127.0.0.1:" + port + "/driver.7z"));
             }
-            Assert.False(downloader.DownlodToPC(target, "http://127.0.0.1:" + FreePort() + "/driver.7z"));
+            Assert.False(downloader.DownlodToPC(target, "http://127.0.0.1:" + Network.FreePort() + "/driver.7z"));
             Assert.False(File.Exists(target));
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Core.Tracing.GA4;
@@ -13,21 +12,12 @@ namespace PhoneManager.Tests
 {
     public class GA4ServiceTests
     {
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         /// <summary>
         /// A collector on a free loopback port that answers each POST with the given status.
         /// </summary>
         private static HttpListener StartCollector(int status, BlockingCollection<JObject> received)
         {
-            int port = FreePort();
+            int port = Network.FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
@@ -93,7 +83,7 @@ namespace PhoneManager.Tests
             Assert.Equal("Refused", (string)Next(received)["events"][0]["params"]["ea"]);
             listener.Stop();
 
-            Environment.SetEnvironmentVariable("GA4_COLLECT_BASE", $"http://127.0.0.1:{FreePort()}");
+            Environment.SetEnvironmentVariable("GA4_COLLECT_BASE", $"http://127.0.0.1:{Network.FreePort()}");
             GA4Service.Tracing("Error", "Absent", "second");
             Thread.Sleep(500);
         }

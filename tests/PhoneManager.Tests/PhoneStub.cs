@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json;
 using ToolsHelper.Tool;
 using Xunit;
@@ -21,12 +19,8 @@ namespace PhoneManager.Tests
         public PhoneStub()
         {
             Directory.CreateDirectory(DataRoot);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
             Environment.SetEnvironmentVariable("PHONE_STUB_DATA", DataRoot);
-            Environment.SetEnvironmentVariable("ANDROID_ADB_SERVER_PORT", port.ToString());
+            Environment.SetEnvironmentVariable("ANDROID_ADB_SERVER_PORT", Network.FreePort().ToString());
         }
 
         /// <summary>Adds a phone in the given adb state with the given packages; returns its folder.</summary>
