@@ -81,6 +81,10 @@ def file_bytes(pattern):
         return f.read()
 
 
+def contact_photo(folder, contact_id):
+    return file_bytes(os.path.join(folder, "contact_photos", contact_id + ".*"))
+
+
 def listed(items):
     return json.dumps(items, ensure_ascii=False) if items else "0003"
 
@@ -118,7 +122,7 @@ def contact(folder, action, params, conn, fragment_len):
     if action == "QUERY":
         return stream(conn, contacts)
     if action == "THUMBNAIL":
-        return file_bytes(os.path.join(folder, "contact_photos", params.get("contactID", "") + ".*"))
+        return contact_photo(folder, params.get("contactID", ""))
     if action == "IMPORT":
         item = json.loads(params["ADDCONTACT"])
         item["id"] = next_id(contacts)
@@ -143,7 +147,7 @@ def sms(folder, action, params, conn, fragment_len):
     if action == "QUERY":
         return stream(conn, threads)
     if action == "THUMBNAIL":
-        return file_bytes(os.path.join(folder, "contact_photos", params.get("contactId", "") + ".*"))
+        return contact_photo(folder, params.get("contactId", ""))
     if action == "IMPORT":
         item = json.loads(params["ADDSMS"])
         item.pop("headerImage", None)

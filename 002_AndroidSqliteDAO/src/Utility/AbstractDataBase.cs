@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AndroidSqliteDAO.Model;
@@ -167,19 +168,29 @@ namespace AndroidSqliteDAO.Utility
                 using (SQLiteDataReader reader = command.ExecuteReader())
                 {
                     PropertyInfo[] props = typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public);
+                    List<PropertyInfo>[] columnProps = new List<PropertyInfo>[reader.FieldCount];
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        string name = reader.GetName(i);
+                        columnProps[i] = Array.FindAll(props, prop =>
+                        {
+                            PropertyMappingAttribute mapping = (PropertyMappingAttribute)Attribute.GetCustomAttribute(prop, typeof(PropertyMappingAttribute));
+                            return mapping != null && string.Equals(mapping.MatchName, name, StringComparison.OrdinalIgnoreCase);
+                        }).ToList();
+                    }
                     while (reader.Read())
                     {
                         T row = new T();
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
                             object value = reader.GetValue(i);
-                            foreach (PropertyInfo prop in props)
+                            if (value == DBNull.Value)
                             {
-                                PropertyMappingAttribute mapping = (PropertyMappingAttribute)Attribute.GetCustomAttribute(prop, typeof(PropertyMappingAttribute));
-                                if (mapping != null && string.Equals(mapping.MatchName, reader.GetName(i), StringComparison.OrdinalIgnoreCase) && value != DBNull.Value)
-                                {
-                                    prop.SetValue(row, prop.PropertyType == typeof(string) ? value.ToString() : Convert.ChangeType(value, prop.PropertyType));
-                                }
+                                continue;
+                            }
+                            foreach (PropertyInfo prop in columnProps[i])
+                            {
+                                prop.SetValue(row, prop.PropertyType == typeof(string) ? value.ToString() : Convert.ChangeType(value, prop.PropertyType));
                             }
                         }
                         rows.Add(row);

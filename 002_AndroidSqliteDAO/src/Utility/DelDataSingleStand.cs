@@ -110,9 +110,7 @@ namespace AndroidSqliteDAO.Utility
                             {
                                 continue;
                             }
-                            byte[] image = new byte[journalPageSize];
-                            Array.Copy(journal, offset + 4, image, 0, journalPageSize);
-                            CarvePage(image, 0, page == 1 ? 100 : 0, journalPageSize - db[20], "j" + sector + "_" + page, info, care, careCount, found, true);
+                            CarvePage(journal, (int)offset + 4, page == 1 ? 100 : 0, journalPageSize - db[20], "j" + sector + "_" + page, info, care, careCount, found, true);
                         }
                     }
                 }

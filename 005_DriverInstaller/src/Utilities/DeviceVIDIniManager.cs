@@ -8,12 +8,16 @@ namespace DriverInstaller.Utilities
     /// </summary>
     public class DeviceVIDIniManager
     {
+        static DeviceVIDIniManager()
+        {
+            DEVICEPVID.Instence().InitDeviceConfig();
+        }
+
         /// <summary>
         /// True when the device id's VID belongs to a known Android phone maker.
         /// </summary>
         public static bool ReadIniValue(string pnpDeviceID)
         {
-            DEVICEPVID.Instence().InitDeviceConfig();
             return DEVICEPVID.Instence().CheckIsAndroidDevice(pnpDeviceID);
         }
 
