@@ -79,5 +79,23 @@ namespace PhoneManager.Tests
             Assert.False(downloader.DownlodToPC(target, "http://127.0.0.1:" + Network.FreePort() + "/driver.7z"));
             Assert.False(File.Exists(target));
         }
+
+        [Fact]
+        public void ConfigPlistArraysComeBackAsListsSoTheDriversPlistIsChosen()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "config-" + Guid.NewGuid().ToString("N") + ".plist");
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict>"
+                + "<key>configNames</key><array><string>Google</string><string>Samsung</string></array>"
+                + "<key>currency</key><dict><key>Md5</key><string>AB12</string><key>Urls</key><array><string>a.7z</string></array></dict>"
+                + "</dict></plist>");
+
+            Dictionary<string, object> config = ToolsHelper.Plist.PListReadWrite.readPlist(path) as Dictionary<string, object>;
+            List<object> names = config["configNames"] as List<object>;
+            Dictionary<string, object> currency = config["currency"] as Dictionary<string, object>;
+
+            Assert.Equal("Samsung", names.First(name => name.ToString().ToLower() == "samsung"));
+            Assert.Equal("AB12", currency["Md5"]);
+            Assert.Equal(new List<object> { "a.7z" }, currency["Urls"] as List<object>);
+        }
     }
 }
