@@ -58,7 +58,7 @@ namespace ARUsbLibrary
         /// </summary>
         public void getUsbVPid(EventArrivedEventArgs e, ref string vid, ref string pid)
         {
-            string vpid = USBInfoManager.getUsbVPIdByUsbccgp(getDependent(e));
+            string vpid = USBInfoManager.getUsbVPIdByUsbccgp(getDeviceIDValue(e));
             Match m = Regex.Match(vpid, "(VID_[0-9A-F]{4})&(PID_[0-9A-F]{4})", RegexOptions.IgnoreCase);
             if (m.Success)
             {
@@ -72,8 +72,16 @@ namespace ARUsbLibrary
         /// </summary>
         public string getUsbDeviceID(EventArrivedEventArgs e)
         {
+            return getDeviceIDValue(e).Replace("\\\\", "\\");
+        }
+
+        /// <summary>
+        /// The DeviceID value as the WMI path holds it, backslashes doubled: "USB\\VID_xxxx&amp;PID_xxxx\\SERIAL".
+        /// </summary>
+        private static string getDeviceIDValue(EventArrivedEventArgs e)
+        {
             Match m = Regex.Match(getDependent(e), "DeviceID=\"(.*)\"");
-            return m.Success ? m.Groups[1].Value.Replace("\\\\", "\\") : "";
+            return m.Success ? m.Groups[1].Value : "";
         }
     }
 }
