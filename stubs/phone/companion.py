@@ -143,7 +143,7 @@ def sms(folder, action, params, conn, fragment_len):
     threads = load(folder, "sms.json", [])
     info = load(folder, "device.json", {})
     if action == "QUERY" and "attchmentId" in params:
-        return file_bytes(os.path.join(folder, "sms_attachments", params["attchmentId"] + "*"))
+        return file_bytes(glob.escape(os.path.join(folder, "sms_attachments", os.path.basename(params["attchmentId"]))))
     if action == "QUERY":
         return stream(conn, threads)
     if action == "THUMBNAIL":
@@ -210,6 +210,7 @@ def permission(folder, action, params, conn, fragment_len):
 
 
 STORAGE = "/storage/emulated/0"
+RECYCLE_BIN = STORAGE + "/.recycle"  # deleted media the phone still keeps; QUERY_DELETE lists them
 KINDS = {"IMAGE": ((".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp"), "Pictures"),
          "VIDEO": ((".mp4", ".3gp", ".mkv", ".avi", ".mov", ".webm"), "Movies"),
          "AUDIO": ((".mp3", ".m4a", ".aac", ".wav", ".ogg", ".flac"), "Music")}
@@ -219,16 +220,16 @@ def local(folder, device_path):
     return os.path.join(folder, "fs", device_path.lstrip("/"))
 
 
-def media_files(folder, extensions):
-    """The media store: files of the kind under the shared storage, hidden folders left out."""
-    root = local(folder, STORAGE)
+def media_files(folder, extensions, device_root=STORAGE):
+    """The media store: files of the kind under the shared storage (or the recycle bin), hidden folders left out."""
+    root = local(folder, device_root)
     found = []
     for path, dirs, files in os.walk(root):
         dirs[:] = sorted(d for d in dirs if not d.startswith("."))
         for name in sorted(files):
             if name.lower().endswith(extensions):
                 full = os.path.join(path, name)
-                device_path = STORAGE + "/" + os.path.relpath(full, root).replace(os.sep, "/")
+                device_path = device_root + "/" + os.path.relpath(full, root).replace(os.sep, "/")
                 found.append((str(zlib.crc32(device_path.encode("utf-8"))), name, device_path, os.stat(full)))
     return found
 
@@ -266,6 +267,12 @@ def sync(folder, category, params):
         name = "%s(%d)%s" % (stem, count, ext)
         count += 1
     shutil.move(part, os.path.join(target_dir, name))
+    # the media store keeps what SYNC says of the file; later queries return it
+    sent = {"title": params.get("audioTitle"), "singer": params.get("audioArtists"), "album": params.get("audioAlbum"),
+            "duration": params.get("audioDuration") or params.get("videoDuration")}
+    metadata = load(folder, "media.json", {})
+    metadata[STORAGE + "/" + KINDS[category][1] + "/" + name] = {k: v for k, v in sent.items() if v}
+    save(folder, "media.json", metadata)
     return "0000"
 
 
@@ -284,9 +291,11 @@ def image(folder, action, params, conn, fragment_len):
         items = [{"id": "t" + os.path.splitext(n)[0], "imageId": os.path.splitext(n)[0], "size": os.path.getsize(os.path.join(thumbs, n)),
                   "url": STORAGE + "/DCIM/.thumbnails/" + n} for n in sorted(os.listdir(thumbs))] if os.path.isdir(thumbs) else []
         return listed(items)
-    if action == "QUERY":
+    if action in ("QUERY", "QUERY_DELETE"):
+        root = STORAGE if action == "QUERY" else RECYCLE_BIN
         return listed([{"id": i, "name": n, "url": u, "size": st.st_size, "dateAdded": int(st.st_mtime),
-                        "dateModified": int(st.st_mtime)} for i, n, u, st in media_files(folder, KINDS["IMAGE"][0])])
+                        "dateModified": int(st.st_mtime), "isDelete": root == RECYCLE_BIN}
+                       for i, n, u, st in media_files(folder, KINDS["IMAGE"][0], root)])
     if action in ("THUMBNAIL", "ExportFileBytes"):
         paths = [params.get("thumbnailImagePath"), params.get("realImagePath")] if action == "THUMBNAIL" else [params.get("realImagePath")]
         for path in paths:
@@ -299,11 +308,12 @@ def image(folder, action, params, conn, fragment_len):
 
 
 def media(folder, category, action, params, conn, fragment_len):
-    if action == "QUERY":
-        return listed([{"id": i, "name": n, "title": os.path.splitext(n)[0], "url": u, "size": st.st_size,
-                        "time": int(st.st_mtime)} for i, n, u, st in media_files(folder, KINDS[category][0])])
-    if action == "QUERY_DELETE":
-        return "0003"  # nothing in the recycle bin
+    if action in ("QUERY", "QUERY_DELETE"):
+        root = STORAGE if action == "QUERY" else RECYCLE_BIN
+        metadata = load(folder, "media.json", {})
+        return listed([dict({"id": i, "name": n, "title": os.path.splitext(n)[0], "url": u, "size": st.st_size,
+                             "time": int(st.st_mtime), "isDelete": root == RECYCLE_BIN}, **metadata.get(u, {}))
+                       for i, n, u, st in media_files(folder, KINDS[category][0], root)])
     if action == "EXPORT":
         return send_file(conn, local(folder, params.get("sourcePath", "")))
     if action == "IMPORT":

@@ -52,7 +52,7 @@ namespace PhoneManager.Tests
         public void PhotosAreQueriedWithThumbnailsExportedImportedAndDeleted()
         {
             string folder = PhoneWith("PIC1", new Dictionary<string, byte[]> {
-                { "DCIM/Camera/a.jpg", Bytes(3, 300000) }, { "DCIM/Camera/b.png", Bytes(5, 2000) } });
+                { "DCIM/Camera/a.jpg", Bytes(3, 300000) }, { "DCIM/Camera/b.png", Bytes(5, 2000) }, { ".recycle/old.jpg", Bytes(2, 50) } });
             ADPhoto photo = new ADPhoto("PIC1");
             List<PhotoModel> first = photo.Query<List<PhotoModel>>();
             string thumbs = Path.Combine(folder, "fs/storage/emulated/0/DCIM/.thumbnails");
@@ -69,7 +69,9 @@ namespace PhoneManager.Tests
             string imported = photo.Import(new List<string> { LocalFile("c.jpg", Bytes(11, 3000000)), LocalFile("d.png", Bytes(13, 10)) });
             string deleted = photo.Delete(new List<PhotoModel> { a });
 
-            Assert.Equal(2, photos.Count);
+            Assert.Equal(3, photos.Count);
+            Assert.True(photos.Single(p => p.name == "old.jpg").isDelete);
+            Assert.False(a.isDelete);
             Assert.True(a.existThmb && a.existimage);
             Assert.Equal(Bytes(7, 100), thumbnail);
             Assert.Equal(Bytes(3, 300000), original);
@@ -82,7 +84,7 @@ namespace PhoneManager.Tests
             Assert.Equal(Bytes(13, 10), File.ReadAllBytes(Path.Combine(folder, "fs/storage/emulated/0/Pictures/d.png")));
             Assert.Equal("0000", deleted);
             Assert.False(File.Exists(Path.Combine(folder, "fs/storage/emulated/0/DCIM/Camera/a.jpg")));
-            Assert.Equal(new[] { "b.png", "c.jpg", "d.png" }, photo.Query<List<PhotoModel>>().Select(p => p.name).OrderBy(n => n));
+            Assert.Equal(new[] { "b.png", "c.jpg", "d.png", "old.jpg" }, photo.Query<List<PhotoModel>>().Select(p => p.name).OrderBy(n => n));
         }
 
         [Fact]
@@ -108,6 +110,35 @@ namespace PhoneManager.Tests
             Assert.Equal(3, video.Query<List<VideoModel>>().Count);
         }
 
+        /// <summary>A second of silence, its artist (TPE1) and album (TALB) in an ID3v2.3 tag in an "id3 " chunk.</summary>
+        private static byte[] TaggedWav(string artist, string album)
+        {
+            var wav = new MemoryStream();
+            var writer = new BinaryWriter(wav);
+            var ascii = System.Text.Encoding.ASCII;
+            byte[] frames = new[] { ("TPE1", artist), ("TALB", album) }.SelectMany(tag =>
+            {
+                byte[] text = ascii.GetBytes("\0" + tag.Item2);
+                return ascii.GetBytes(tag.Item1).Concat(new byte[] { 0, 0, 0, (byte)text.Length, 0, 0 }).Concat(text);
+            }).ToArray();
+            writer.Write(ascii.GetBytes("RIFF"));
+            writer.Write(0);
+            writer.Write(ascii.GetBytes("WAVEfmt "));
+            writer.Write(16); writer.Write((short)1); writer.Write((short)1); writer.Write(8000); writer.Write(16000); writer.Write((short)2); writer.Write((short)16);
+            writer.Write(ascii.GetBytes("data"));
+            writer.Write(16000);
+            writer.Write(new byte[16000]);
+            writer.Write(ascii.GetBytes("id3 "));
+            writer.Write(frames.Length + 10);
+            writer.Write(ascii.GetBytes("ID3\x03\0\0"));
+            writer.Write(new byte[] { 0, 0, (byte)(frames.Length >> 7), (byte)(frames.Length & 0x7F) });
+            writer.Write(frames);
+            if (frames.Length % 2 == 1) writer.Write((byte)0);
+            writer.Seek(4, SeekOrigin.Begin);
+            writer.Write((int)wav.Length - 8);
+            return wav.ToArray();
+        }
+
         [Fact]
         public void AudioIsQueriedExportedAndImported()
         {
@@ -117,7 +148,9 @@ namespace PhoneManager.Tests
 
             List<AudioTrack> tracks = audio.Query<List<AudioTrack>>();
             string exported = audio.Export(work, tracks);
-            string imported = audio.Import(new List<string> { LocalFile("three.mp3", Bytes(5, 3000)), LocalFile("four.mp3", Bytes(6, 4000)) });
+            string imported = audio.Import(new List<string> { LocalFile("three.mp3", Bytes(5, 3000)), LocalFile("four.mp3", Bytes(6, 4000)),
+                LocalFile("five.wav", TaggedWav("Cara Tester", "Night Songs")) });
+            AudioTrack five = audio.Query<List<AudioTrack>>().Single(t => t.name == "five.wav");
 
             Assert.Equal(new[] { "one.mp3", "two.mp3" }, tracks.Select(t => t.name));
             Assert.Equal(Bytes(3, 1000), File.ReadAllBytes(Path.Combine(work, "one.mp3")));
@@ -126,6 +159,8 @@ namespace PhoneManager.Tests
             Assert.Equal(Bytes(5, 3000), File.ReadAllBytes(Path.Combine(folder, "fs/storage/emulated/0/Music/three.mp3")));
             Assert.Equal(Bytes(6, 4000), File.ReadAllBytes(Path.Combine(folder, "fs/storage/emulated/0/Music/four.mp3")));
             Assert.NotNull(exported);
+            Assert.Equal("Cara Tester", five.singer);
+            Assert.Equal("Night Songs", five.album);
         }
 
         [Fact]
@@ -141,12 +176,16 @@ namespace PhoneManager.Tests
             List<DocumentModel> files = found.Where(d => d.isFile && d.parentName == "Download").ToList();
             documents.Export(work, files);
             documents.ExportComplete();
+            string again = documents.Export(Path.Combine(work, "again"), files);
+            documents.ExportComplete();
 
             Assert.Equal(new[] { "notes.txt", "report.pdf" }, files.Select(d => d.fileName));
             Assert.Contains(found, d => !d.isFile && d.fileName == "Download");
             Assert.Equal(2, counted);
             Assert.Equal(Bytes(3, 5000), File.ReadAllBytes(Path.Combine(work, "report.pdf")));
             Assert.Equal(Bytes(4, 20), File.ReadAllBytes(Path.Combine(work, "notes.txt")));
+            Assert.Equal("sucess", again);
+            Assert.Equal(Bytes(3, 5000), File.ReadAllBytes(Path.Combine(work, "again", "report.pdf")));
         }
 
         [Fact]

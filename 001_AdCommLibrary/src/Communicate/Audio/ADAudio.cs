@@ -190,10 +190,8 @@ namespace AdCommLibrary.Communicate.Audio
                         string audioName = Path.GetFileNameWithoutExtension(filePath);
                         string audioDuration = mediaTool.GetVideoDuration(filePath);
                         string audioTitle = audioName;
-                        // The value from GetAlbums goes into audioArtists and the value from
-                        // GetArtist into audioAlbum.
-                        string audioArtists = mediaTool.GetAlbums(filePath);
-                        string audioAlbum = mediaTool.GetArtist(filePath);
+                        string audioArtists = mediaTool.GetArtist(filePath);
+                        string audioAlbum = mediaTool.GetAlbums(filePath);
                         co.Action = EnumOperate.SYNC.ToString();
                         co.Params = new Dictionary<string, string>();
                         co.Params.Add("uniqueId",uniqueId);

@@ -271,6 +271,7 @@ namespace AdCommLibrary.Communicate.Document
             if (exportSocket != null)
             {
                 SocketFactory.getInstence().CloseDisposeSocket(exportSocket, SerialNumber);
+                exportSocket = null;
             }
 
 
