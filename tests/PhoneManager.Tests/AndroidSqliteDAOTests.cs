@@ -39,19 +39,39 @@ namespace PhoneManager.Tests
         [Fact]
         public void ADeletedCallComesBackWithItsValues()
         {
+            const string insert = "INSERT INTO calls (number, date, duration, type, name) VALUES ";
             MakeDatabase("calllog.db",
                 "CREATE TABLE calls (_id INTEGER PRIMARY KEY, number TEXT, date INTEGER, duration INTEGER, type INTEGER, name TEXT)",
-                "INSERT INTO calls (number, date, duration, type, name) VALUES ('5550101', 1700000000000, 30, 1, 'Ann')",
-                "INSERT INTO calls (number, date, duration, type, name) VALUES ('5550102', 1700000100000, 45, 2, 'Bob')",
-                "INSERT INTO calls (number, date, duration, type, name) VALUES ('5550103', 1700000200000, 0, 3, 'Cid')",
-                "DELETE FROM calls WHERE name = 'Bob'");
+                insert + "('5550101', 1700000000000, 30, 1, 'Ann')",
+                insert + "('5550102', 1700000100000, 45, 2, 'Bob')",
+                insert + "('5550103', 1700000200000, 0, 3, 'Cid')",
+                // Dee was written before the app added a column
+                insert + "('5550104', 1700000300000, 12, 1, 'Dee')",
+                "ALTER TABLE calls ADD COLUMN geocoded_location TEXT",
+                insert + "('5550105', 1700000400000, 5, 2, 'Eve')",
+                "DELETE FROM calls WHERE name IN ('Bob', 'Dee')",
+                // freed one by one from the bottom of the page up to the content start, then the top of that
+                // gap written over by a new row: the freed cells' size fields reach past the gap's new end
+                insert + "('5559001', 1700000901000, 1, 1, 'Gus, whose name is long enough to hold the new row and more')",
+                insert + "('5559002', 1700000902000, 2, 1, 'Hal, whose name is long enough not to fit in a hole')",
+                insert + "('5559003', 1700000903000, 3, 1, 'Ida, whose name is long enough not to fit in a hole')",
+                insert + "('5559004', 1700000904000, 4, 1, 'Jay, whose name is long enough not to fit in a hole')",
+                "DELETE FROM calls WHERE number IN ('5559001', '5559002')",
+                "DELETE FROM calls WHERE number = '5559003'",
+                "DELETE FROM calls WHERE number = '5559004'",
+                insert + "('5559005', 1700000905000, 5, 1, 'Lu, whose name is long enough not to fit in a hole')",
+                // pages of another table freed: the first is a freelist trunk page
+                "CREATE TABLE spacer (x)",
+                "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 12) INSERT INTO spacer SELECT zeroblob(3000) FROM n",
+                "DROP TABLE spacer");
             CallHistoryDBDAL dal = new CallHistoryDBDAL();
 
             Assert.True(dal.InitNormalDataBase(folder));
             Assert.True(dal.QueryDataBaseDelData());
 
-            var call = Assert.Single(dal.CallHistoryDelItemList);
-            Assert.Equal("5550102", call.Address);
+            Assert.Equal(new[] { "5550102", "5550104", "5559002", "5559003", "5559004" }, dal.CallHistoryDelItemList.Select(c => c.Address).OrderBy(n => n));
+            Assert.Equal("Dee", dal.CallHistoryDelItemList.Single(c => c.Address == "5550104").Name);
+            var call = dal.CallHistoryDelItemList.Single(c => c.Address == "5550102");
             Assert.Equal("Bob", call.Name);
             Assert.Equal(1700000100000, call.Date);
             Assert.Equal(CallingFlags.OutgoingCall, call.CallingType);
@@ -115,21 +135,74 @@ namespace PhoneManager.Tests
                 "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (1, '+15550101', 1700000000000, 1, 1, 1, 'See you at noon')",
                 "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (1, '+15550101', 1700000100000, 1, 1, 2, 'Running late, sorry')",
                 "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (2, '+15550102', 1700000200000, 0, 0, 1, 'Your parcel has shipped')",
-                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (2, '+15550102', 1700000300000, 1, 1, 1, 'Parcel delivered')",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (2, '+15550102', 1700000300000, 0, 0, 1, 'Parcel delivered')",
                 "DELETE FROM sms WHERE body = 'Running late, sorry'",
-                // this one is wiped from the database file; only the journal keeps its page as it was
+                // a thread row updated (its old version freed) and an MMS we sent, deleted with its part and addresses
+                "CREATE TABLE threads (_id INTEGER PRIMARY KEY, date INTEGER, message_count INTEGER, recipient_ids TEXT, snippet TEXT, read INTEGER, type INTEGER)",
+                "INSERT INTO threads (date, message_count, recipient_ids, snippet, read, type) VALUES (1700000100000, 2, '1', 'See you at noon', 1, 0), (1700000300000, 2, '2', 'Parcel delivered', 0, 0)",
+                "UPDATE threads SET snippet = 'Running late, sorry and more', message_count = 3 WHERE _id = 1",
+                "CREATE TABLE pdu (_id INTEGER PRIMARY KEY, thread_id INTEGER, date INTEGER, msg_box INTEGER, read INTEGER, m_type INTEGER, sub TEXT)",
+                "CREATE TABLE part (_id INTEGER PRIMARY KEY, mid INTEGER, seq INTEGER, ct TEXT, name TEXT, text TEXT)",
+                "CREATE TABLE addr (_id INTEGER PRIMARY KEY, msg_id INTEGER, contact_id INTEGER, address TEXT, type INTEGER, charset INTEGER)",
+                "INSERT INTO pdu (thread_id, date, msg_box, read, m_type, sub) VALUES (3, 1700000400, 2, 1, 128, NULL)",
+                "INSERT INTO part (mid, seq, ct, name, text) VALUES (1, 0, 'text/plain', 'text_0.txt', 'Photos from the trip')",
+                "INSERT INTO addr (msg_id, contact_id, address, type, charset) VALUES (1, NULL, 'insert-address-token', 137, 106), (1, NULL, '+15550103', 151, 106)",
+                "DELETE FROM part WHERE mid = 1", "DELETE FROM addr WHERE msg_id = 1", "DELETE FROM pdu WHERE _id = 1",
+                // this one is wiped from the database file; only the journal keeps its page as it was,
+                // with the live message that the same transaction marked read
                 "PRAGMA secure_delete = ON",
-                "DELETE FROM sms WHERE body = 'Your parcel has shipped'");
+                "BEGIN",
+                "DELETE FROM sms WHERE body = 'Your parcel has shipped'",
+                "UPDATE sms SET read = 1, seen = 1 WHERE body = 'Parcel delivered'",
+                "COMMIT");
             Assert.True(File.Exists(Path.Combine(folder, "mmssms.db-journal")));
             SMSDBDAL dal = new SMSDBDAL();
 
             Assert.True(dal.InitNormalDataBase(folder));
-            dal.QueryDataBaseDelData();
+            Assert.True(dal.QueryDataBaseDelData());
 
             var messages = dal.SMSDelItemList.SelectMany(chat => chat.MessageList).ToList();
-            Assert.Equal(new[] { "Running late, sorry", "Your parcel has shipped" }, messages.Select(m => m.SmsText).OrderBy(t => t));
+            var mms = messages.Single(m => m.SmsText == "Photos from the trip");
+            Assert.Equal("+15550103", mms.Address);
+            Assert.Equal(2, mms.MessageType);
+            Assert.Equal(new[] { "Running late, sorry", "Your parcel has shipped" }, messages.Where(m => m.SmsType == 0).Select(m => m.SmsText).OrderBy(t => t));
             Assert.Equal(1700000100000, messages.Single(m => m.SmsText == "Running late, sorry").Date);
             Assert.Contains(dal.SMSDelItemList, chat => chat.Address == "+15550102");
+        }
+
+        [Fact]
+        public void ACopyMadeDuringATransactionIsReadAsItIsAndLeftUnchanged()
+        {
+            string source = Path.Combine(folder, "live");
+            Directory.CreateDirectory(source);
+            string copy = Path.Combine(folder, "copy");
+            Directory.CreateDirectory(copy);
+            File.Move(MakeDatabase("mmssms.db",
+                "CREATE TABLE sms (_id INTEGER PRIMARY KEY, thread_id INTEGER, address TEXT, date INTEGER, read INTEGER, seen INTEGER, type INTEGER, body TEXT)",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (1, '+15550101', 1700000000000, 1, 1, 1, 'See you at noon')",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (1, '+15550101', 1700000100000, 1, 1, 2, 'Running late, sorry')",
+                "DELETE FROM sms WHERE body = 'Running late, sorry'"), Path.Combine(source, "mmssms.db"));
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(source, "mmssms.db")))
+            {
+                connection.Open();
+                new SQLiteCommand("PRAGMA cache_size = 2", connection).ExecuteNonQuery();
+                using (SQLiteTransaction transaction = connection.BeginTransaction())
+                {
+                    // more pages than the cache holds: the journal is synced (hot) and pages reach the file
+                    new SQLiteCommand("DELETE FROM sms WHERE _id = 1", connection, transaction).ExecuteNonQuery();
+                    new SQLiteCommand("WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 200) INSERT INTO sms (thread_id, body) SELECT 9, printf('%.500c', 'x') FROM n", connection, transaction).ExecuteNonQuery();
+                    File.Copy(Path.Combine(source, "mmssms.db"), Path.Combine(copy, "mmssms.db"));
+                    File.Copy(Path.Combine(source, "mmssms.db-journal"), Path.Combine(copy, "mmssms.db-journal"));
+                }
+            }
+            byte[] journal = File.ReadAllBytes(Path.Combine(copy, "mmssms.db-journal"));
+            SMSDBDAL dal = new SMSDBDAL();
+
+            Assert.True(dal.InitNormalDataBase(copy));
+            dal.QueryDataBaseDelData();
+
+            Assert.Equal("Running late, sorry", dal.SMSDelItemList.SelectMany(chat => chat.MessageList).Single().SmsText);
+            Assert.Equal(journal, File.ReadAllBytes(Path.Combine(copy, "mmssms.db-journal")));
         }
 
         [Fact]
@@ -157,9 +230,12 @@ namespace PhoneManager.Tests
             Assert.Equal(3, chat.MsgModelList.Count);
             var deleted = Assert.Single(chat.MsgModelList, m => m.IsDeleted);
             Assert.Equal("Yes, 7pm at the usual place", deleted.MsgText);
+            Assert.Equal(1, deleted.IsFromMe);
             Assert.Equal(1700000200000, deleted.MsgDate);
             Assert.Equal("Ann", Assert.Single(dal.MatchContactName()).DisplayName);
         }
+
+        private const string Surprise = "Carol: the surprise party is on Saturday at seven, so please keep it quiet and bring something small for the gift table";
 
         [Fact]
         public void LineOneToOneChatHoldsLiveAndDeletedMessagesWithTheContactName()
@@ -174,8 +250,11 @@ namespace PhoneManager.Tests
                 "CREATE TABLE chat_history (id INTEGER PRIMARY KEY, type INTEGER, chat_id TEXT, from_mid TEXT, content TEXT, created_time TEXT, delivered_time TEXT, location_name TEXT, location_address TEXT, attachement_image INTEGER, attachement_type INTEGER, attachement_local_uri TEXT)",
                 insert + "(1, 'u100', 'u100', 'Can you send the photos?', '1700000100000', 0)",
                 insert + "(1, 'u100', NULL, 'Sending them tonight', '1700000200000', 0)",
+                // over 127 bytes: its freed cell lost a two-byte length, and a one-byte layout also decodes as text
+                insert + "(1, 'u100', 'u100', '" + Surprise + "', '1700000250000', 0)",
                 insert + "(1, 'u100', 'u100', 'Thanks!', '1700000300000', 0)",
-                "DELETE FROM chat_history WHERE content = 'Sending them tonight'");
+                "DELETE FROM chat_history WHERE content = 'Sending them tonight'",
+                "DELETE FROM chat_history WHERE from_mid = 'u100' AND created_time = '1700000250000'");
             LineDBDAL dal = new LineDBDAL();
 
             Assert.True(dal.InitNormalDataBase(folder));
@@ -184,8 +263,11 @@ namespace PhoneManager.Tests
 
             var chat = Assert.Single(dal.LineChatItemList);
             Assert.Contains("Ann", chat.ContactNames);
-            Assert.Equal(new[] { "Can you send the photos?", "Sending them tonight", "Thanks!" }, chat.MsgModelList.Select(m => m.MsgText).OrderBy(t => t));
+            Assert.Equal(new[] { "Can you send the photos?", Surprise, "Sending them tonight", "Thanks!" }, chat.MsgModelList.Select(m => m.MsgText).OrderBy(t => t));
             Assert.Equal("1700000200000", chat.MsgModelList.Single(m => m.MsgText == "Sending them tonight").MsgDate);
+            var surprise = chat.MsgModelList.Single(m => m.MsgText == Surprise);
+            Assert.Equal("u100", surprise.FromMid);
+            Assert.Equal("1700000250000", surprise.MsgDate);
         }
 
         [Fact]

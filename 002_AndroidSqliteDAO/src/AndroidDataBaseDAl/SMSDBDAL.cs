@@ -1582,9 +1582,11 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                             addr.MessageType = (int)EnumSMSState.receive;
                             addr.Address = model.Address;
                         }
-                        else if (!model.Address.Equals("insert-address-token") && model.MessageType == (int)EnumSmsMessageType.Receive && addr.MessageType == (int)EnumSMSState.send)
+                        else if (!model.Address.Equals("insert-address-token") && model.MessageType == (int)EnumSmsMessageType.Receive && (addr.MessageType == (int)EnumSMSState.send || string.IsNullOrEmpty(addr.Address)))
                         {
                             // 如果是接收,事先已经判断是发件人了，从地址中获取收件人地址
+                            // Recovered rows come in page order, not rowid order: a recipient read
+                            // before its sender row is kept until a sender's address replaces it.
                             addr.Address = model.Address;
                         }
 

@@ -8,7 +8,7 @@ namespace AndroidSqliteDAO.Model
         [PropertyMapping("thread_id")]
         public long ThreadId { get; set; }
         [PropertyMapping("address,recipient_address")]
-        public string Address { get; set; }
+        public string Address { get; set; } = "";
         [PropertyMapping("date,timestamp,received_timestamp")]
         public long Date { get; set; }
         [PropertyMapping("read")]
@@ -247,16 +247,22 @@ namespace AndroidSqliteDAO.Model
         Mms = 1
     }
 
+    /// <summary>
+    /// The type of an MMS addr row: 137 the sender's address (FROM), 151 a recipient's (TO).
+    /// </summary>
     public enum EnumSmsMessageType
     {
-        Receive = 1,
-        Send = 2
+        Receive = 151,
+        Send = 137
     }
 
+    /// <summary>
+    /// A message's direction, in the codes of an SMS's type: 1 received, 2 sent.
+    /// </summary>
     public enum EnumSMSState
     {
-        receive = 137,
-        send = 151
+        receive = 1,
+        send = 2
     }
 
     /// <summary>

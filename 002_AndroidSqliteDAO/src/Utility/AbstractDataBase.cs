@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -58,10 +59,7 @@ namespace AndroidSqliteDAO.Utility
             try
             {
                 CloseDBCon(true);
-                SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
-                builder.DataSource = path;
-                builder.ReadOnly = readOnly;
-                dbConnection = new SQLiteConnection(builder.ConnectionString);
+                dbConnection = new SQLiteConnection(ConnectionString(path, readOnly));
                 dbConnection.Open();
                 return true;
             }
@@ -71,6 +69,26 @@ namespace AndroidSqliteDAO.Utility
                 dbConnection = null;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The connection string for the database at path. A read-only copy that has a rollback
+        /// journal beside it (hot when the copy was made during a transaction) is opened
+        /// immutable: read as it is, without rolling the journal back, which stays for the carver.
+        /// </summary>
+        internal static string ConnectionString(string path, bool readOnly)
+        {
+            SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
+            if (readOnly && File.Exists(path + "-journal"))
+            {
+                builder.FullUri = new Uri(Path.GetFullPath(path)).AbsoluteUri + "?immutable=1";
+            }
+            else
+            {
+                builder.DataSource = path;
+            }
+            builder.ReadOnly = readOnly;
+            return builder.ConnectionString;
         }
 
         /// <summary>

@@ -12,7 +12,8 @@ namespace AndroidSqliteDAO.Utility
     /// <summary>
     /// Recovers deleted rows of a table from an SQLite file: record cells left in the freeblocks and
     /// the unallocated space of the table's leaf pages, in freelist pages, and in the page images of
-    /// a rollback journal. Rows equal to a live row are left out. Each found row goes to the
+    /// a rollback journal. Rows equal to a live row, and rows whose readable rowid is a live row's
+    /// (older versions of it), are left out. Each found row goes to the
     /// callback as JSON: a key per row mapped to its columns {columnIndex, vKind, data as hex text}.
     /// The scans return true when they ran, false when the table is missing or the file unreadable.
     /// </summary>
@@ -34,7 +35,10 @@ namespace AndroidSqliteDAO.Utility
             public int RootPage;
             public int ColumnCount;
             public int RowIdColumn = -1;
+            /// <summary>The columns of TEXT affinity.</summary>
+            public HashSet<int> TextColumns = new HashSet<int>();
             public HashSet<string> LiveRows = new HashSet<string>();
+            public HashSet<long> LiveRowIds = new HashSet<long>();
         }
 
         public bool QueryDelData(string dbPath, string table, GetJson callback, int[] careColumnArray, int careLen, bool isTable)
@@ -61,7 +65,7 @@ namespace AndroidSqliteDAO.Utility
                 int usable = pageSize - db[20];
                 HashSet<int> tablePages = new HashSet<int>();
                 CollectLeafPages(db, pageSize, info.RootPage, tablePages, 0);
-                HashSet<int> freePages = CollectFreelist(db, pageSize);
+                Dictionary<int, int> freePages = CollectFreelist(db, pageSize);
                 Dictionary<string, List<Column>> found = new Dictionary<string, List<Column>>();
                 int[] care = careColumnArray ?? new int[0];
                 int careCount = Math.Min(careLen, care.Length);
@@ -72,9 +76,9 @@ namespace AndroidSqliteDAO.Utility
                     {
                         CarvePage(db, (page - 1) * pageSize, page == 1 ? 100 : 0, usable, "p" + page, info, care, careCount, found, false);
                     }
-                    foreach (int page in freePages)
+                    foreach (KeyValuePair<int, int> page in freePages)
                     {
-                        CarveRegion(db, (page - 1) * pageSize, (page - 1) * pageSize + usable, "f" + page, info, care, careCount, found);
+                        CarveRegion(db, (page.Key - 1) * pageSize + page.Value, (page.Key - 1) * pageSize + usable, "f" + page.Key, info, care, careCount, found);
                     }
                 }
                 else
@@ -106,7 +110,7 @@ namespace AndroidSqliteDAO.Utility
                             {
                                 break;
                             }
-                            if (!tablePages.Contains(page) && !freePages.Contains(page) && page <= dbPageCount)
+                            if (!tablePages.Contains(page) && !freePages.ContainsKey(page) && page <= dbPageCount)
                             {
                                 continue;
                             }
@@ -129,10 +133,7 @@ namespace AndroidSqliteDAO.Utility
 
         private static TableInfo ReadTableInfo(string dbPath, string table)
         {
-            SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
-            builder.DataSource = dbPath;
-            builder.ReadOnly = true;
-            using (SQLiteConnection connection = new SQLiteConnection(builder.ConnectionString))
+            using (SQLiteConnection connection = new SQLiteConnection(AbstractDataBase.ConnectionString(dbPath, true)))
             {
                 connection.Open();
                 TableInfo info = new TableInfo();
@@ -155,6 +156,11 @@ namespace AndroidSqliteDAO.Utility
                         while (reader.Read())
                         {
                             info.ColumnCount++;
+                            string declared = reader.GetString(1).ToUpperInvariant();
+                            if (!declared.Contains("INT") && (declared.Contains("CHAR") || declared.Contains("CLOB") || declared.Contains("TEXT")))
+                            {
+                                info.TextColumns.Add(reader.GetInt32(0));
+                            }
                             if (reader.GetInt32(2) > 0)
                             {
                                 primaryKeys++;
@@ -170,15 +176,16 @@ namespace AndroidSqliteDAO.Utility
                 {
                     info.RowIdColumn = -1;
                 }
-                using (SQLiteCommand command = new SQLiteCommand("SELECT * FROM \"" + table.Replace("\"", "\"\"") + "\"", connection))
+                using (SQLiteCommand command = new SQLiteCommand("SELECT rowid, * FROM \"" + table.Replace("\"", "\"\"") + "\"", connection))
                 using (SQLiteDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
                     {
+                        info.LiveRowIds.Add(reader.GetInt64(0));
                         List<Column> row = new List<Column>();
-                        for (int i = 0; i < reader.FieldCount; i++)
+                        for (int i = 1; i < reader.FieldCount; i++)
                         {
-                            row.Add(ToColumn(i, reader.GetValue(i)));
+                            row.Add(ToColumn(i - 1, reader.GetValue(i)));
                         }
                         info.LiveRows.Add(Signature(row, info.RowIdColumn));
                     }
@@ -255,18 +262,22 @@ namespace AndroidSqliteDAO.Utility
             }
         }
 
-        private static HashSet<int> CollectFreelist(byte[] db, int pageSize)
+        /// <summary>
+        /// The freelist pages, each with the offset where its old data begins: past the next-trunk
+        /// pointer, the leaf count and the leaf-page list on a trunk page, 0 on a leaf page.
+        /// </summary>
+        private static Dictionary<int, int> CollectFreelist(byte[] db, int pageSize)
         {
-            HashSet<int> pages = new HashSet<int>();
+            Dictionary<int, int> pages = new Dictionary<int, int>();
             int trunk = (int)ReadUInt32(db, 32);
-            while (trunk > 0 && (long)trunk * pageSize <= db.Length && !pages.Contains(trunk))
+            while (trunk > 0 && (long)trunk * pageSize <= db.Length && !pages.ContainsKey(trunk))
             {
                 int start = (trunk - 1) * pageSize;
-                pages.Add(trunk);
                 int leaves = (int)ReadUInt32(db, start + 4);
+                pages[trunk] = (int)Math.Min(8 + 4L * leaves, pageSize);
                 for (int i = 0; i < leaves && 8 + 4 * i < pageSize; i++)
                 {
-                    pages.Add((int)ReadUInt32(db, start + 8 + 4 * i));
+                    pages[(int)ReadUInt32(db, start + 8 + 4 * i)] = 0;
                 }
                 trunk = (int)ReadUInt32(db, start);
             }
@@ -290,7 +301,13 @@ namespace AndroidSqliteDAO.Utility
             {
                 contentStart = 65536;
             }
-            CarveRegion(data, header + 8 + 2 * cells, pageStart + Math.Min(contentStart, usable), key + "g", info, care, careCount, found);
+            // the pointers of cells deleted since stay after the live ones: offsets into the page, not row data
+            int gap = header + 8 + 2 * cells;
+            while (gap + 1 < pageStart + Math.Min(contentStart, usable) && ReadUInt16(data, gap) > gap - pageStart && ReadUInt16(data, gap) < usable)
+            {
+                gap += 2;
+            }
+            CarveRegion(data, gap, pageStart + Math.Min(contentStart, usable), key + "g", info, care, careCount, found);
             int freeblock = ReadUInt16(data, header + 1);
             for (int guard = 0; freeblock > 0 && freeblock + 4 <= usable && guard < 1000; guard++)
             {
@@ -306,30 +323,40 @@ namespace AndroidSqliteDAO.Utility
                     int length;
                     long payload = ReadVarint(data, cell, out length);
                     int rowIdLength;
-                    ReadVarint(data, cell + length, out rowIdLength);
+                    long rowId = ReadVarint(data, cell + length, out rowIdLength);
                     int record = cell + length + rowIdLength;
-                    TryRecord(data, record, (int)Math.Min(record + payload, pageStart + usable), key + "c" + i, info, care, careCount, found);
+                    Candidate candidate = ReadRecord(data, record, (int)Math.Min(record + payload, pageStart + usable), info, care, careCount);
+                    if (candidate != null)
+                    {
+                        candidate.RowId = rowId;
+                        Keep(candidate, key + "c" + i, info, found);
+                    }
                 }
             }
         }
 
         /// <summary>
-        /// Tries at every offset of the region a record with an intact header, or a freed cell
-        /// whose first four bytes hold a freeblock's next pointer and size.
+        /// Tries at every offset of the region a whole record, or a freed cell whose first four
+        /// bytes hold a freeblock's next pointer and size (a size past the region is cut at its end).
         /// </summary>
         private void CarveRegion(byte[] data, int start, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
         {
             for (int p = start; p < end - 1; p++)
             {
-                int next = TryRecord(data, p, end, key + "o" + (p - start), info, care, careCount, found);
-                int size = ReadUInt16(data, p + 2);
-                if (next == 0 && size >= 6 && p + size <= end)
+                Candidate candidate = ReadRecord(data, p, end, info, care, careCount);
+                if (candidate != null && candidate.Types.Count < info.ColumnCount && !WholeCell(data, start, candidate))
                 {
-                    next = TryFreedCell(data, p, p + size, key + "d" + (p - start), info, care, careCount, found);
+                    candidate = null;
                 }
-                if (next > p)
+                if (candidate == null && ReadUInt16(data, p + 2) >= 6)
                 {
-                    p = next - 1;
+                    candidate = ReadFreedCell(data, p, end, info, care, careCount);
+                }
+                if (candidate != null)
+                {
+                    WholeCell(data, start, candidate);
+                    Keep(candidate, key + "o" + (p - start), info, found);
+                    p = candidate.End - 1;
                 }
             }
         }
@@ -337,95 +364,190 @@ namespace AndroidSqliteDAO.Utility
         /// <summary>A freeblock: the freed cell at its start, then what else lies in it.</summary>
         private void CarveFreeblock(byte[] data, int start, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
         {
-            int next = TryFreedCell(data, start, end, key, info, care, careCount, found);
-            CarveRegion(data, next > 0 ? next : start + 4, end, key + "n", info, care, careCount, found);
+            Candidate candidate = ReadFreedCell(data, start, end, info, care, careCount);
+            if (candidate != null)
+            {
+                Keep(candidate, key, info, found);
+            }
+            CarveRegion(data, candidate != null ? candidate.End : start + 4, end, key + "n", info, care, careCount, found);
+        }
+
+        /// <summary>A recovered record: its columns, where it lies, and its rowid when that could be read.</summary>
+        private class Candidate
+        {
+            public List<Column> Row;
+            public List<long> Types;
+            public int Start;
+            public int HeaderSize;
+            public int End;
+            public long RowId = -1;
+            /// <summary>Its length agrees with its cell's: the payload length or the freeblock size.</summary>
+            public bool Exact;
         }
 
         /// <summary>
         /// A freed cell at start: its first four bytes now hold the freeblock's next pointer and
-        /// size, which covers the payload length, the rowid and the record header's first bytes.
-        /// The lost header bytes are rebuilt from the table's column count (a lost first serial
-        /// type is the NULL of an INTEGER PRIMARY KEY column). The offset after the record, or 0.
+        /// size, which covered the payload length, the rowid and maybe the record header's first
+        /// bytes. Each layout of those lost bytes is tried (a lost header size is rebuilt from the
+        /// serial types read, a lost first serial type is the NULL of an INTEGER PRIMARY KEY
+        /// column), with all the table's columns or, for a record from before an ADD COLUMN, fewer.
+        /// The layout kept is the one whose record ends where the freeblock's size says, else the
+        /// first with all columns; each must fit the column affinities (Decode).
         /// </summary>
-        private int TryFreedCell(byte[] data, int start, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
+        private Candidate ReadFreedCell(byte[] data, int start, int end, TableInfo info, int[] care, int careCount)
         {
+            int size = ReadUInt16(data, start + 2);
+            int limit = Math.Min(start + size, end);
+            Candidate first = null;
             for (int prefix = 2; prefix <= 5; prefix++)
             {
-                int record = start + prefix;
-                int lost = start + 4 - (record + 1);
-                if (lost < 0)
+                List<Candidate> layouts = new List<Candidate>();
+                if (prefix >= 4)
                 {
-                    int next = TryRecord(data, record, end, key, info, care, careCount, found);
-                    if (next > 0)
+                    layouts.Add(ReadRecord(data, start + prefix, limit, info, care, careCount));
+                }
+                else if (prefix == 3 || info.RowIdColumn == 0)
+                {
+                    List<long> types = new List<long>();
+                    List<int> ends = new List<int>();
+                    if (prefix == 2)
                     {
-                        return next;
+                        types.Add(0);
+                        ends.Add(start + 4);
                     }
-                    continue;
+                    for (int p = start + 4; types.Count < info.ColumnCount && p < limit; )
+                    {
+                        int length;
+                        types.Add(ReadVarint(data, p, out length));
+                        p += length;
+                        ends.Add(p);
+                    }
+                    for (int count = types.Count; count >= 1; count--)
+                    {
+                        int body = ends[count - 1];
+                        int headerSize = 1 + body - (start + 4) + (prefix == 2 ? 1 : 0);
+                        long length = body;
+                        for (int i = 0; i < count; i++)
+                        {
+                            length += Math.Max(0, ContentSize(types[i]));
+                        }
+                        if (headerSize < 128 && (count == info.ColumnCount || length == start + size))
+                        {
+                            Candidate candidate = Decode(data, body, limit, types.GetRange(0, count), info, care, careCount);
+                            if (candidate != null)
+                            {
+                                candidate.Start = start + prefix;
+                                candidate.HeaderSize = headerSize;
+                            }
+                            layouts.Add(candidate);
+                        }
+                    }
                 }
-                if (lost > 1 || (lost == 1 && info.RowIdColumn != 0))
+                foreach (Candidate candidate in layouts)
                 {
-                    continue;
-                }
-                List<long> types = new List<long>();
-                if (lost == 1)
-                {
-                    types.Add(0);
-                }
-                int p = start + 4;
-                while (types.Count < info.ColumnCount && p < end)
-                {
-                    int length;
-                    types.Add(ReadVarint(data, p, out length));
-                    p += length;
-                }
-                if (types.Count != info.ColumnCount)
-                {
-                    continue;
-                }
-                int after = Decode(data, p, end, types, key, info, care, careCount, found);
-                if (after > 0)
-                {
-                    return after;
+                    if (candidate == null || VarintLength(candidate.End - candidate.Start) >= prefix)
+                    {
+                        continue;
+                    }
+                    candidate.Exact = candidate.End == start + size;
+                    if (candidate.Exact)
+                    {
+                        return candidate;
+                    }
+                    if (first == null && candidate.Types.Count == info.ColumnCount)
+                    {
+                        first = candidate;
+                    }
                 }
             }
-            return 0;
+            return first;
         }
 
-        /// <summary>A record whose header is whole at p; the offset after it, or 0 when there is none.</summary>
-        private int TryRecord(byte[] data, int p, int end, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
+        /// <summary>
+        /// True when the candidate's header is whole and a cell's payload length (equal to the
+        /// record's) and rowid stand before it, from start on: the candidate then gets that rowid.
+        /// </summary>
+        private static bool WholeCell(byte[] data, int start, Candidate candidate)
+        {
+            int length;
+            if (ReadVarint(data, candidate.Start, out length) != candidate.HeaderSize)
+            {
+                return false;
+            }
+            for (int i = 0, p = candidate.Start + length; i < candidate.Types.Count; i++, p += length)
+            {
+                if (ReadVarint(data, p, out length) != candidate.Types[i])
+                {
+                    return false;
+                }
+            }
+            long recordLength = candidate.End - candidate.Start;
+            for (int rowIdLength = 1; rowIdLength <= 9; rowIdLength++)
+            {
+                int payloadLength = VarintLength(recordLength);
+                int cell = candidate.Start - rowIdLength - payloadLength;
+                int readLength;
+                if (cell >= start && ReadVarint(data, cell, out readLength) == recordLength && readLength == payloadLength)
+                {
+                    long rowId = ReadVarint(data, cell + payloadLength, out readLength);
+                    if (readLength == rowIdLength && (data[cell + payloadLength + rowIdLength - 1] & 0x80) == 0)
+                    {
+                        candidate.RowId = rowId;
+                        candidate.Exact = true;
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>A record whose header is whole at p, or null when there is none.</summary>
+        private Candidate ReadRecord(byte[] data, int p, int end, TableInfo info, int[] care, int careCount)
         {
             int length;
             long headerSize = ReadVarint(data, p, out length);
-            if (headerSize < 1 + info.ColumnCount || headerSize > 9 * info.ColumnCount + 9 || p + headerSize > end)
+            if (headerSize < 2 || headerSize > 9 * info.ColumnCount + 9 || p + headerSize > end)
             {
-                return 0;
+                return null;
             }
             List<long> types = new List<long>();
             int q = p + length;
-            while (q < p + headerSize)
+            while (q < p + headerSize && types.Count < info.ColumnCount)
             {
                 int typeLength;
                 types.Add(ReadVarint(data, q, out typeLength));
                 q += typeLength;
             }
-            if (q != p + headerSize || types.Count != info.ColumnCount)
+            if (q != p + headerSize)
             {
-                return 0;
+                return null;
             }
-            return Decode(data, q, end, types, key, info, care, careCount, found);
+            Candidate candidate = Decode(data, q, end, types, info, care, careCount);
+            if (candidate != null)
+            {
+                candidate.Start = p;
+                candidate.HeaderSize = (int)headerSize;
+            }
+            return candidate;
         }
 
-        private int Decode(byte[] data, int body, int end, List<long> types, string key, TableInfo info, int[] care, int careCount, Dictionary<string, List<Column>> found)
+        /// <summary>
+        /// The record's values from its serial types (fewer than the columns: the missing trailing
+        /// ones are NULL), or null when they run past end, a text is not UTF-8, a care column is
+        /// NULL, or a type does not fit its column: an INTEGER PRIMARY KEY column holds NULL, a
+        /// TEXT column NULL, text or a blob (SQLite turns numbers stored there into text).
+        /// </summary>
+        private Candidate Decode(byte[] data, int body, int end, List<long> types, TableInfo info, int[] care, int careCount)
         {
             List<Column> row = new List<Column>();
             int p = body;
-            for (int i = 0; i < types.Count; i++)
+            for (int i = 0; i < info.ColumnCount; i++)
             {
-                long type = types[i];
+                long type = i < types.Count ? types[i] : 0;
                 int size = ContentSize(type);
-                if (size < 0 || p + size > end)
+                if (size < 0 || p + size > end || (type != 0 && (i == info.RowIdColumn || (info.TextColumns.Contains(i) && type < 12))))
                 {
-                    return 0;
+                    return null;
                 }
                 Column column = new Column { columnIndex = i };
                 if (type == 0)
@@ -464,7 +586,7 @@ namespace AndroidSqliteDAO.Utility
                     }
                     catch (ArgumentException)
                     {
-                        return 0;
+                        return null;
                     }
                     column.vKind = VKIND.TEXT;
                     column.data = Convert.ToHexString(data, p, size);
@@ -476,17 +598,37 @@ namespace AndroidSqliteDAO.Utility
             {
                 if (care[i] >= row.Count || row[care[i]].vKind == VKIND.VNULL)
                 {
-                    return 0;
+                    return null;
                 }
             }
-            string signature = Signature(row, info.RowIdColumn);
-            if (info.LiveRows.Contains(signature))
+            return new Candidate { Row = row, Types = types, End = p };
+        }
+
+        /// <summary>
+        /// Adds the recovered row, unless its rowid is a live row's (an older version of that row)
+        /// or its values equal a live or an already found row.
+        /// </summary>
+        private static void Keep(Candidate candidate, string key, TableInfo info, Dictionary<string, List<Column>> found)
+        {
+            if (candidate.RowId >= 0 && info.LiveRowIds.Contains(candidate.RowId))
             {
-                return p;
+                return;
             }
-            info.LiveRows.Add(signature);
-            found[key] = row.FindAll(c => c.vKind != VKIND.VNULL);
-            return p;
+            string signature = Signature(candidate.Row, info.RowIdColumn);
+            if (info.LiveRows.Add(signature))
+            {
+                found[key] = candidate.Row.FindAll(c => c.vKind != VKIND.VNULL);
+            }
+        }
+
+        private static int VarintLength(long value)
+        {
+            int length = 1;
+            while (length < 9 && (ulong)value >= 1UL << (7 * length))
+            {
+                length++;
+            }
+            return length;
         }
 
         private static int ContentSize(long type)
@@ -535,7 +677,8 @@ namespace AndroidSqliteDAO.Utility
         }
 
         /// <summary>
-        /// The column's value: long for an integer, double for a float, string for text, bytes for a blob.
+        /// The column's value: int for an integer that fits (long when not), double for a float,
+        /// string for text, bytes for a blob.
         /// </summary>
         public object ConvertColumnHexTextToObject(Column column)
         {
@@ -545,7 +688,9 @@ namespace AndroidSqliteDAO.Utility
             }
             switch (column.vKind)
             {
-                case VKIND.VINT: return Convert.ToInt64(column.data, 16);
+                case VKIND.VINT:
+                    long integer = Convert.ToInt64(column.data, 16);
+                    return integer >= int.MinValue && integer <= int.MaxValue ? (object)(int)integer : integer;
                 case VKIND.VFLOAT: return BitConverter.Int64BitsToDouble(Convert.ToInt64(column.data, 16));
                 case VKIND.TEXT: return Encoding.UTF8.GetString(Convert.FromHexString(column.data));
                 case VKIND.BLOBEX: return Convert.FromHexString(column.data);
@@ -554,7 +699,8 @@ namespace AndroidSqliteDAO.Utility
         }
 
         /// <summary>
-        /// True when the value is of the property's type, so that it can be stored in it.
+        /// True when the value is of the property's type, or an int for a long property (which
+        /// SetValue widens), so that it can be stored in it.
         /// </summary>
         public bool CheckPropertyTypeIsEqual(PropertyInfo propertyInfo, object value)
         {
@@ -563,7 +709,7 @@ namespace AndroidSqliteDAO.Utility
                 return false;
             }
             Type type = propertyInfo.PropertyType;
-            return type == value.GetType();
+            return type == value.GetType() || (type == typeof(long) && value is int);
         }
     }
 }
