@@ -343,18 +343,22 @@ namespace AndroidSqliteDAO.Utility
         {
             for (int p = start; p < end - 1; p++)
             {
+                // a record with fewer columns than the table is taken only with its whole cell
                 Candidate candidate = ReadRecord(data, p, end, info, care, careCount);
-                if (candidate != null && candidate.Types.Count < info.ColumnCount && !WholeCell(data, start, candidate))
+                if (candidate != null && !WholeCell(data, start, candidate) && candidate.Types.Count < info.ColumnCount)
                 {
                     candidate = null;
                 }
                 if (candidate == null && ReadUInt16(data, p + 2) >= 6)
                 {
                     candidate = ReadFreedCell(data, p, end, info, care, careCount);
+                    if (candidate != null)
+                    {
+                        WholeCell(data, start, candidate);
+                    }
                 }
                 if (candidate != null)
                 {
-                    WholeCell(data, start, candidate);
                     Keep(candidate, key + "o" + (p - start), info, found);
                     p = candidate.End - 1;
                 }
