@@ -196,6 +196,7 @@ namespace PhoneManager.Tests
                 }
             }
             byte[] journal = File.ReadAllBytes(Path.Combine(copy, "mmssms.db-journal"));
+            byte[] database = File.ReadAllBytes(Path.Combine(copy, "mmssms.db"));
             SMSDBDAL dal = new SMSDBDAL();
 
             Assert.True(dal.InitNormalDataBase(copy));
@@ -203,6 +204,7 @@ namespace PhoneManager.Tests
 
             Assert.Equal("Running late, sorry", dal.SMSDelItemList.SelectMany(chat => chat.MessageList).Single().SmsText);
             Assert.Equal(journal, File.ReadAllBytes(Path.Combine(copy, "mmssms.db-journal")));
+            Assert.Equal(database, File.ReadAllBytes(Path.Combine(copy, "mmssms.db")));
         }
 
         [Fact]
