@@ -303,11 +303,12 @@ namespace AndroidSqliteDAO.Utility
             }
             // the pointers of cells deleted since stay after the live ones: offsets into the page, not row data
             int gap = header + 8 + 2 * cells;
-            while (gap + 1 < pageStart + Math.Min(contentStart, usable) && ReadUInt16(data, gap) > gap - pageStart && ReadUInt16(data, gap) < usable)
+            int gapEnd = pageStart + Math.Min(contentStart, usable);
+            for (int pointer = ReadUInt16(data, gap); gap + 1 < gapEnd && pointer > gap - pageStart && pointer < usable; pointer = ReadUInt16(data, gap))
             {
                 gap += 2;
             }
-            CarveRegion(data, gap, pageStart + Math.Min(contentStart, usable), key + "g", info, care, careCount, found);
+            CarveRegion(data, gap, gapEnd, key + "g", info, care, careCount, found);
             int freeblock = ReadUInt16(data, header + 1);
             for (int guard = 0; freeblock > 0 && freeblock + 4 <= usable && guard < 1000; guard++)
             {
@@ -385,8 +386,6 @@ namespace AndroidSqliteDAO.Utility
             public int HeaderSize;
             public int End;
             public long RowId = -1;
-            /// <summary>Its length agrees with its cell's: the payload length or the freeblock size.</summary>
-            public bool Exact;
         }
 
         /// <summary>
@@ -453,8 +452,7 @@ namespace AndroidSqliteDAO.Utility
                     {
                         continue;
                     }
-                    candidate.Exact = candidate.End == start + size;
-                    if (candidate.Exact)
+                    if (candidate.End == start + size)
                     {
                         return candidate;
                     }
@@ -486,9 +484,9 @@ namespace AndroidSqliteDAO.Utility
                 }
             }
             long recordLength = candidate.End - candidate.Start;
+            int payloadLength = VarintLength(recordLength);
             for (int rowIdLength = 1; rowIdLength <= 9; rowIdLength++)
             {
-                int payloadLength = VarintLength(recordLength);
                 int cell = candidate.Start - rowIdLength - payloadLength;
                 int readLength;
                 if (cell >= start && ReadVarint(data, cell, out readLength) == recordLength && readLength == payloadLength)
@@ -497,7 +495,6 @@ namespace AndroidSqliteDAO.Utility
                     if (readLength == rowIdLength && (data[cell + payloadLength + rowIdLength - 1] & 0x80) == 0)
                     {
                         candidate.RowId = rowId;
-                        candidate.Exact = true;
                         return true;
                     }
                 }
