@@ -79,7 +79,10 @@ namespace DriverInstaller
 
                 window.Show();
             }
-           
+            else
+            {
+                Current.Shutdown();
+            }
         }
 
         private void SendMessageToWindow(string message)
@@ -95,8 +98,8 @@ namespace DriverInstaller
         }
 
         /// <summary>
-        /// Returns true when more than two running processes share this process's name, and the
-        /// current process is counted among them. It also returns true when enumerating the
+        /// Returns true when another running process shares this process's name (the current
+        /// process is counted among them). It also returns true when enumerating the
         /// processes throws.
         /// </summary>
         private bool ProcessHasBeenlaunched()
@@ -107,7 +110,7 @@ namespace DriverInstaller
                 string AppProcessName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
                 var procs = pro.Where(p => p.ProcessName == AppProcessName);
 
-                if (procs != null && procs.Count() > 2)
+                if (procs != null && procs.Count() > 1)
                 {
                     return true;
                 }

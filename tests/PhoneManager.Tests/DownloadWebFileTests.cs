@@ -26,8 +26,10 @@ namespace PhoneManager.Tests
                     byte[] body;
                     if (files.TryGetValue(context.Request.Url.AbsolutePath.Trim('/'), out body))
                     {
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        // a name under stream/ is sent chunked, with no content length
+                        if (context.Request.Url.AbsolutePath.StartsWith("/stream/")) context.Response.SendChunked = true;
+                        else context.Response.ContentLength64 = body.Length;
+                        try { context.Response.OutputStream.Write(body, 0, body.Length); } catch (HttpListenerException) { continue; }
                     }
                     else
                     {
@@ -63,6 +65,25 @@ namespace PhoneManager.Tests
             Assert.Equal(driver, File.ReadAllBytes(Path.Combine(folder, "driver.7z")));
             Assert.Equal(new[] { true, true }, completed);
             Assert.Equal(100, progress.Last());
+        }
+
+        [Fact]
+        public void ARetryAfterCancelOverwritesTheOldFileAndAStreamWithoutLengthDownloadsWhole()
+        {
+            int port = Network.FreePort();
+            byte[] driver = Enumerable.Range(0, 4000000).Select(i => (byte)(i * 3)).ToArray();
+            string target = Path.Combine(Path.GetTempPath(), "dl-" + Guid.NewGuid().ToString("N") + ".7z");
+            File.WriteAllBytes(target, new byte[] { 1, 2, 3 });
+            DownloadWebFile downloader = new DownloadWebFile();
+            downloader.Cancel();
+
+            using (Serve(port, new Dictionary<string, byte[]> { { "driver.7z", driver }, { "stream/driver.7z", driver } }))
+            {
+                Assert.True(downloader.DownlodToPC(target, "http://127.0.0.1:" + port + "/driver.7z"));
+                Assert.Equal(driver, File.ReadAllBytes(target));
+                Assert.True(downloader.DownlodToPC(target, "http://127.0.0.1:" + port + "/stream/driver.7z"));
+                Assert.Equal(driver, File.ReadAllBytes(target));
+            }
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 /*
  * Runs driver installers and waits for each to finish. CMDInstallDriver runs the DPInst build that
  * matches the OS bitness through a hidden cmd.exe in the driver folder. Before that, it starts a
- * two-minute DispatcherTimer whose single tick asks MainViewManager to close the DPInst process by
+ * two-minute DispatcherTimer on the application's Dispatcher whose single tick asks MainViewManager to close the DPInst process by
  * name. InstallSamsungDriver runs a vendor setup executable directly from its own folder. The
  * static timer is the only state the methods share.
  */
@@ -27,10 +27,10 @@ namespace DriverInstaller.Driver
 
         static void OpenDispatcherTime()
         {
-            _timer = new DispatcherTimer();
+            _timer = new DispatcherTimer(DispatcherPriority.Normal, System.Windows.Application.Current.Dispatcher);
             _timer.Tick += OnTick;
-            // A DispatcherTimer raises Tick on the Dispatcher of the thread that created it, here
-            // the thread calling CMDInstallDriver.
+            // Tick is raised on the application's Dispatcher, not on the thread calling
+            // CMDInstallDriver, which blocks until the installer exits.
             _timer.Interval = TimeSpan.FromMinutes(2);
             _timer.Start();
             

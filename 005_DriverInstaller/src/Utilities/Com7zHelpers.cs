@@ -93,6 +93,7 @@ namespace DriverInstaller.Utilities
             bool res = false;
             CommonTools.KillProc("7z");
             var arg = string.Format(" a {0} \"{1}\" \"{2}\" -r", format, strOutFilePath, strInDirectoryPath);
+            CommonTools.DeleteResource(strOutFilePath);
             if (!RunProcess(arg))
             {
                 if (File.Exists(strOutFilePath))
@@ -136,9 +137,11 @@ namespace DriverInstaller.Utilities
             try
             {
                 Process process = Process.Start(startInfo);
+                process.BeginErrorReadLine();
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
+                result = process.ExitCode == 0;
                 process.Close();
-                result = true;
             }
             catch
             {

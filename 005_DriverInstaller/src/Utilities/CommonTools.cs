@@ -1,9 +1,9 @@
 /*
  * Static helpers for the installer. They find the startup folder and a per-program folder under
  * the user's roaming application data, and create named cache subfolders beneath it on demand.
- * Other helpers check a substring of a file's Authenticode signer, read a file's product version,
- * run an installer with /passive and wait for it, hash files with MD5, extract embedded resources
- * to disk, kill processes by name and open URLs through the shell. Every cache getter goes through
+ * Other helpers verify a file's Authenticode signature and check a substring of its signer, read a
+ * file's product version, run an installer with /passive and wait for it, hash files with MD5,
+ * extract embedded resources to disk, kill processes by name and open URLs through the shell. Every cache getter goes through
  * GetAPPDATAPath, so its fallback chain decides where all cache data lands. Many helpers swallow
  * exceptions and report failure through a return value or an empty string.
  */
@@ -72,6 +72,12 @@ namespace DriverInstaller.Utilities
             bool flag = false;
             try
             {
+                // The file's Authenticode signature and its chain to a trusted root are verified
+                // first; a file that fails is not signed by anyone we trust.
+                if (VerifyTrust(filePath) != 0)
+                {
+                    return false;
+                }
                 // Reads the Authenticode certificate embedded in the file. An unsigned or missing
                 // file throws here, and the method then returns false.
                 X509Certificate cert = X509Certificate.CreateFromSignedFile(filePath);
@@ -111,7 +117,7 @@ namespace DriverInstaller.Utilities
             }
             catch
             {
-                return new Version("0");
+                return new Version(0, 0);
             }
         }
 
@@ -569,6 +575,61 @@ namespace DriverInstaller.Utilities
         /// </summary>
         [DllImport("shell32.dll", EntryPoint = "ShellExecute")]
         static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile, string lpParameters, string lpDirectory, int nShowCmd);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public uint cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        /// <summary>WINTRUST_ACTION_GENERIC_VERIFY_V2: Authenticode signature and certificate chain.</summary>
+        private static readonly Guid GenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WINTRUST_DATA pWVTData);
+
+        /// <summary>
+        /// Returns 0 when the file's embedded signature is valid and chains to a trusted root,
+        /// without any UI.
+        /// </summary>
+        private static int VerifyTrust(string filePath)
+        {
+            WINTRUST_FILE_INFO fileInfo = new WINTRUST_FILE_INFO { cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)), pcwszFilePath = filePath };
+            IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, pFile, false);
+                // WTD_UI_NONE, WTD_REVOKE_NONE, WTD_CHOICE_FILE
+                WINTRUST_DATA data = new WINTRUST_DATA { cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA)), dwUIChoice = 2, fdwRevocationChecks = 0, dwUnionChoice = 1, pFile = pFile };
+                return WinVerifyTrust(IntPtr.Zero, GenericVerifyV2, ref data);
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(pFile);
+            }
+        }
 
     }
 }

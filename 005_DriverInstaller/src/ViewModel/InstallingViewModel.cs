@@ -464,7 +464,7 @@ namespace DriverInstaller.ViewModel
 
                         if (webTool.DownlodToPC(driverPath, webDriverPath))
                         {
-                            object readedValue = "";
+                            object readedValue = null;
 
                             try
                             {
@@ -475,7 +475,7 @@ namespace DriverInstaller.ViewModel
                                 ToolsHelper.SysLog.LogMessager.WriteInfo("Read config.plist exception:" + exc.Message);
                             }
 
-                            if (readedValue != null)
+                            if (readedValue is Dictionary<string, object>)
                             {
                                 Dictionary<string, object> valueDict = readedValue as Dictionary<string, object>;
                                 if (valueDict.ContainsKey("currency"))
@@ -596,7 +596,7 @@ namespace DriverInstaller.ViewModel
                         ProgressMessageTx = LanguageResManager.GetResourceValue("Msg_Downloading");
                     }));
 
-                string tempName = DateTime.Now.ToString("yyyyMMddHHMMssffff") + "_usbdriver.7z";
+                string tempName = DateTime.Now.ToString("yyyyMMddHHmmssffff") + "_usbdriver.7z";
                 string tempPath = DeviceVIDIniManager.GetTempPath();
                 LocalDriverPath = Path.Combine(tempPath, tempName);
 
@@ -653,6 +653,10 @@ namespace DriverInstaller.ViewModel
                     {
                         DownloadFileMethod();
                     }
+                    else
+                    {
+                        SendInstallResultToView(false);
+                    }
                 }
             }
             else
@@ -660,6 +664,10 @@ namespace DriverInstaller.ViewModel
                 if (OpenConfirmWindow(ButtonType.RetryCancel, LanguageResManager.GetResourceValue("Msg_Download_Interrupted")))
                 {
                     DownloadFileMethod();
+                }
+                else
+                {
+                    SendInstallResultToView(false);
                 }
             }
         }
@@ -916,14 +924,16 @@ namespace DriverInstaller.ViewModel
                     {
                         DriverService.InstallSamsungDriver(driverFilePath);
                         SendInstallResultToView(true);
+                        return;
                     }
                 }
                 else
                 {
                     if (OpenConfirmWindow(ButtonType.RetryCancel, LanguageResManager.GetResourceValue("Msg_Extract_Failed")))
                     {
-                        DecompressDriverFiles(LocalDriverPath);
+                        PrepareInstallDriver();
                     }
+                    return;
                 }
             }
 
@@ -931,7 +941,7 @@ namespace DriverInstaller.ViewModel
             {
                 if (OpenConfirmWindow(ButtonType.RetryCancel, LanguageResManager.GetResourceValue("Msg_Extract_Failed")))
                 {
-                    DecompressDriverFiles(LocalDriverPath);
+                    PrepareInstallDriver();
                 }
             }
         }
@@ -1136,7 +1146,7 @@ namespace DriverInstaller.ViewModel
                         if (UrlDics.Count == 0)
                         {
                             var v = urlNodes.Where(d => d.Attribute("packer").Value == "google_currency");
-                            if (v != null)
+                            if (v.Count() > 0)
                             {
                                 XElement ele = v.First();
                                 UrlDics.Add(ele.Element("Md5").Value, ele.Element("Url").Value);
@@ -1196,7 +1206,7 @@ namespace DriverInstaller.ViewModel
                 decompressDirector = DeviceVIDIniManager.GetTempPath();
 
 
-                string tempName = DateTime.Now.ToString("yyyyMMddHHMMssffff") + "_Driver";
+                string tempName = DateTime.Now.ToString("yyyyMMddHHmmssffff") + "_Driver";
                 decompressDirector = Path.Combine(decompressDirector, tempName);
 
                 if (Directory.Exists(decompressDirector))
@@ -1207,7 +1217,7 @@ namespace DriverInstaller.ViewModel
                     }
                     catch (Exception)
                     {
-                        tempName = "-" + DateTime.Now.ToString("yyyyMMddHHMMssffff") + "_Driver";
+                        tempName = "-" + DateTime.Now.ToString("yyyyMMddHHmmssffff") + "_Driver";
                         decompressDirector = Path.Combine(decompressDirector, tempName);
                     }
                 }
@@ -1243,7 +1253,7 @@ namespace DriverInstaller.ViewModel
                 {
                     if (OpenConfirmWindow(ButtonType.RetryCancel, LanguageResManager.GetResourceValue("Msg_Extract_Failed")))
                     {
-                        DecompressDriverFiles(filepath);
+                        return DecompressDriverFiles(filepath);
                     }
                 }
             }
@@ -1310,7 +1320,7 @@ namespace DriverInstaller.ViewModel
                 OpenConfirmWindow(ButtonType.Ok, LanguageResManager.GetResourceValue("MSG_TranResult_UnknownFailed"));
                 if (Application.Current != null)
                 {
-                    Application.Current.Shutdown();
+                    Application.Current.Dispatcher.Invoke(new Action(() => Application.Current.Shutdown()));
                 }
             }
 

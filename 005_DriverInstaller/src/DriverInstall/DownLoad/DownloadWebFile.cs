@@ -70,7 +70,7 @@ namespace DriverInstall.DownLoad
             }
             bool result = false;
             HttpWebResponse resp = null;
-            this.transferedByte = 0;
+            this.InitClass();
             try
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
@@ -90,10 +90,11 @@ namespace DriverInstall.DownLoad
                             try
                             {
                                 this.st = resp.GetResponseStream();
-                                this.so = new FileStream(filePath, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.Write);
+                                this.so = new FileStream(filePath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Write);
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                LogMessager.WriteInfo("Open download file exception:" + ex.Message);
                                 this.st = null;
                                 this.so = null;
                             }
@@ -118,7 +119,11 @@ namespace DriverInstall.DownLoad
                                     this.currentSeconds = this.usedSeconds;
                                     osize = st.Read(by, 0, by.Length);
 
-                                    if (this.transferedByte >= this.totalByte) { break; }
+                                    if (this.totalByte > 0 && this.transferedByte >= this.totalByte) { break; }
+                                }
+                                if (this.totalByte < 0 && osize == 0)
+                                {
+                                    this.totalByte = this.transferedByte;//没有ContentLength时读到流末尾即完成
                                 }
                             }
                             catch
@@ -141,7 +146,7 @@ namespace DriverInstall.DownLoad
                             {
                                 st.Close();
                             }
-                            if (this.transferedByte >= this.totalByte)
+                            if (this.totalByte >= 0 && this.transferedByte >= this.totalByte)
                             {
                                 this.OnProgressCompleted(true, true, filePath);
                                 result = true;
@@ -193,7 +198,7 @@ namespace DriverInstall.DownLoad
                 double gb = Convert.ToDouble(convertByte) / Convert.ToDouble(1073741824);
                 return gb.ToString("0.00") + " " + LanguageResManager.GetResourceValue("Capacity_G");
             }
-            else if (convertByte >= 1028576L)
+            else if (convertByte >= 1048576L)
             {
                 double mb = Convert.ToDouble(convertByte) / Convert.ToDouble(1048576);
                 return mb.ToString("0.00") + " " + LanguageResManager.GetResourceValue("Capacity_M");
@@ -220,7 +225,10 @@ namespace DriverInstall.DownLoad
             {
                 string totalSize = this.ConvertByte(totalByte);
 
-                this.OnProgressValue(Math.Round(Convert.ToDouble((this.transferedByte * 100)) / Convert.ToDouble(totalByte), 2));
+                if (totalByte > 0)
+                {
+                    this.OnProgressValue(Math.Round(Convert.ToDouble((this.transferedByte * 100)) / Convert.ToDouble(totalByte), 2));
+                }
                 this.OnProgressMessage(this.ConvertByte(this.transferedByte) + "/" + totalSize);
                 this.usedSeconds += 1;
                 if (this.usedSeconds > this.transMarks.Length)
