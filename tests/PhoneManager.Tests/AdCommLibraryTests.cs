@@ -58,6 +58,8 @@ namespace PhoneManager.Tests
             Assert.Equal(new[] { "Ann", "Cid" }, after.Select(c => c.displayname.value));
             Assert.Equal("0001", contacts.Import(new List<CallModel>()));
             Assert.Equal("0002", contacts.Delete(new List<ContactModel>()));
+            Assert.Equal("0000|FAILED:1", contacts.Delete(before.Where(c => c.id == "2").ToList()));
+            Assert.Equal("0001", contacts.Import(new List<ContactModel> { new ContactModel() }));
         }
 
         [Fact]
@@ -126,6 +128,8 @@ namespace PhoneManager.Tests
             List<CalendarDataModel> after = calendar.Query<List<CalendarDataModel>>();
 
             Assert.Equal("Dentist", before[0].calendarEventList.Single().title);
+            Assert.Equal("Dentist", Newtonsoft.Json.JsonConvert.DeserializeObject<List<CalendarDataModel>>(
+                Newtonsoft.Json.JsonConvert.SerializeObject(before))[0].calendarEventList.Single().title);
             Assert.Equal("Standup", before[1].calendarEventList.Single().title);
             Assert.Equal("0000|FAILED:1", imported);
             Assert.Equal("0000", deleted);

@@ -64,6 +64,27 @@ namespace PhoneManager.Tests
         }
 
         [Fact]
+        public void AnInstalledCompanionWhoseUpdateFailsIsStillStartedAndConnected()
+        {
+            phones.AddPhone("UPD1", "device", AdbHelper.PackageName);
+            File.WriteAllText(Path.Combine(CommonTools.GetStartupPath(), "FtpServiceAPK.apk"), "not a zip");
+            ARMonitorDevice monitor = new ARMonitorDevice();
+            int failed = 0;
+            ManualResetEvent done = new ManualResetEvent(false);
+            monitor.ARInstallAPKFailedEvent += () => { failed++; return true; };
+            monitor.ARDeviceConnectingEvent += device => { };
+            monitor.ARDeviceConnectedEvent += device => done.Set();
+            monitor.RegisterDevicesMonitor();
+
+            Call(monitor, "deviceMonitor_DeviceConnectingEvent", new UsbDeviceInfo { Vid = "VID_18D1", Pid = "PID_4EE7", Serialnumber = "UPD1" });
+            Call(typeof(ARMonitorDevice).GetField("_deviceMonitor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor),
+                "GetAdbDeviceStatus", "UPD1", "VID_18D1&PID_4EE7");
+
+            Assert.True(done.WaitOne(15000));
+            Assert.Equal(1, failed);
+        }
+
+        [Fact]
         public void APhoneOfAnotherMakerIsRefusedWithItsReason()
         {
             DEVICEPVID.Instence().InitDeviceConfig();
@@ -123,6 +144,13 @@ namespace PhoneManager.Tests
             Assert.Equal("su", rootedCheck.RootName);
             Assert.False(plainCheck.IsRoot);
             Assert.False(unsafeCheck.IsRoot);
+
+            // a second check on the same instance, and a serial adb doesn't know, both return
+            phones.AddPhone("GONE1", "offline");
+            Assert.True(System.Threading.Tasks.Task.Run(() => rootedCheck.CheckDeviceRootStatus("ROOT1")).Wait(20000));
+            Assert.True(rootedCheck.IsRoot);
+            Assert.True(System.Threading.Tasks.Task.Run(() => plainCheck.CheckDeviceRootStatus("GONE1")).Wait(20000));
+            Assert.False(plainCheck.IsRoot);
         }
     }
 }

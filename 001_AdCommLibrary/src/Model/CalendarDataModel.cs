@@ -30,9 +30,9 @@ namespace AdCommLibrary.Model
         }
 
         /// <summary>
-        /// Has no DataMember attribute, so DataContract serialization skips this list and it stays
-        /// null after deserialization.
+        /// The account's events; Query fills it from the events whose calendarId is this id.
         /// </summary>
+        [DataMember(Name = "calendarEventList")]
         public List<CalendarEventModel> calendarEventList
         {
             get; set;

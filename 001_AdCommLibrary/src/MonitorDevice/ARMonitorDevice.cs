@@ -94,6 +94,9 @@ namespace AdCommLibrary.MonitorDevice
                 _deviceMonitor.InstallADBDriveEvent -= new ARDeviceMonitor.InstallADBDriveHandler(deviceMonitor_InstallAdbDriveEvent);
                 _deviceMonitor.OpenDebugModelEvent -= new ARDeviceMonitor.OpenDebugModelHandler(deviceMonitor_OpenDebugModelEvent);
                 _deviceMonitor.DeviceOffLineEvent -= new ARDeviceMonitor.DeviceOffLineHandler(deviceMonitor_DeviceOffLineEvent);
+                _deviceMonitor.DeviceConnectingEvent -= new ARDeviceMonitor.DeviceConnectingHandler(deviceMonitor_DeviceConnectingEvent);
+                _deviceMonitor.OpenUsbMTPModelEvent -= new ARDeviceMonitor.OpenUsbMTPModelHandler(deviceMonitor_OpenUsbMTPModelEvent);
+                _deviceMonitor.DeviceConnectErrorEvent -= new ARDeviceMonitor.DeviceConnectErrorHandler(deviceMonitor_DeviceConnectErrorEvent);
             }
         }
 
@@ -161,9 +164,9 @@ namespace AdCommLibrary.MonitorDevice
         private bool deviceMonitor_DeviceConnectingEvent(ARUsbLibrary.Model.UsbDeviceInfo usbDeviceInfo)
         {
             bool isContinue = false;
-            // The shared lock keeps the check and the add to _connectedDevices atomic when
-            // connecting callbacks arrive at the same time.
-            lock (lockConnecting)
+            // The list's lock, which the disconnect handler also takes, keeps the check and the add
+            // to _connectedDevices atomic when callbacks arrive at the same time.
+            lock (_connectedDevices)
             {
                 //这里需要判断是否允许下个回调（有些设备我们是不支持连接的）
                 if (ARDeviceConnectingEvent != null)
@@ -268,7 +271,8 @@ namespace AdCommLibrary.MonitorDevice
                     }
                     // The match ignores case, and the vpid is tested with Contains, because the
                     // stored VPID is "Vid&Pid".
-                    DeviceInfo deviceInfo = this._connectedDevices.Find(c =>  c.SerialNumber.ToLower() == serialNumber.ToLower() && c.VPID.ToLower().Contains(vpid.ToLower()));
+                    DeviceInfo deviceInfo;
+                    lock (_connectedDevices) deviceInfo = this._connectedDevices.Find(c =>  c.SerialNumber.ToLower() == serialNumber.ToLower() && c.VPID.ToLower().Contains(vpid.ToLower()));
                     if (deviceInfo != null)
                     {
                         deviceInfo.SerialNumber = serialNumber;
@@ -474,6 +478,7 @@ namespace AdCommLibrary.MonitorDevice
                     {
                         ARInstallAPKFailedEvent();//Call APP提示弹窗界面
                     }
+                    isCommunicate = isConnected;
                 }
                 else
                 {
@@ -593,9 +598,9 @@ namespace AdCommLibrary.MonitorDevice
                     index++;
                 }
             }
-            // If the loop never ran because the device disconnected, index is still 0, so the
-            // query below runs without a handshake.
-            if (index == 0)
+            // If the loop never ran because the device disconnected, index is still 0: no query
+            // runs then, and the result is a failure.
+            if (index == 0 && isConnected)
             {
                 // A result of 0 means success. Up to 3 retries follow, 400 ms apart.
                 int queryResult = adDevice.Query<int>();
@@ -619,9 +624,9 @@ namespace AdCommLibrary.MonitorDevice
             }
             else
             {
+                isSuccess = false;
                 if (isConnected)
                 {
-                    isSuccess = false;
                     OnConnectErrorEvent("PhoneRescue cannot communicate with the Android device!", "SHAKEHAND_FAILED");
                 }
             }

@@ -63,8 +63,8 @@ namespace AdCommLibrary.MonitorDevice
         }
 
         /// <summary>
-        /// The timer is closed on its first tick, so this event is raised at most once from the
-        /// timer path.
+        /// The timer is closed on its first tick. Like the socket message, it stops the logcat
+        /// watch. The event is taken out before it is raised, so it is raised once in all.
         /// </summary>
         void Heart_Tick(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -72,9 +72,15 @@ namespace AdCommLibrary.MonitorDevice
             {
                 dTimer.Close();
             }
-            if (SocketPrepareCompleteEvent != null)
+            AdbHelper.KillAdbProcess();
+            if (shellCmd != null)
             {
-                SocketPrepareCompleteEvent(this);
+                shellCmd.cmdResultEvent -= new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
+            }
+            SocketPrepareCompleteHandler handler = System.Threading.Interlocked.Exchange(ref SocketPrepareCompleteEvent, null);
+            if (handler != null)
+            {
+                handler(this);
             }
         }
 
@@ -87,8 +93,8 @@ namespace AdCommLibrary.MonitorDevice
             //先杀死进行，再回调
             if (cmdResult.Contains("calriVioAndroid_Socket_Listenning"))
             {
-                // Both this path and the timer can raise SocketPrepareCompleteEvent if the timer
-                // fires before it is closed here.
+                // Whichever of this path and the timer comes first raises
+                // SocketPrepareCompleteEvent.
                 AdbHelper.KillAdbProcess();
 
                 if (dTimer != null)
@@ -99,9 +105,10 @@ namespace AdCommLibrary.MonitorDevice
                 {
                     shellCmd.cmdResultEvent -= new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
                 }
-                if (SocketPrepareCompleteEvent != null)
+                SocketPrepareCompleteHandler handler = System.Threading.Interlocked.Exchange(ref SocketPrepareCompleteEvent, null);
+                if (handler != null)
                 {
-                    SocketPrepareCompleteEvent(this);
+                    handler(this);
                 }
             }
         }

@@ -114,6 +114,10 @@ namespace AdCommLibrary.Tools
             {
                 return;
             }
+            // A check on this instance starts afresh, else a found root from an earlier check
+            // makes the output handler skip the end marker.
+            IsRoot = false;
+            RootName = "";
             string commands = "";    
             string[] pathdirs = null;
             try
@@ -148,14 +152,15 @@ namespace AdCommLibrary.Tools
             string endmark = "echo \"ADB_TASK_FINISHED\"";
 
             // Example: serial ABC and pathDir "/sbin" give: adb -s ABC shell "ls /sbin -l; echo
-            // "ADB_TASK_FINISHED"".
-            string cmdRoot = string.Format("adb -s {0} shell \"{1}{2}\"", serialNumber, commands, endmark);
+            // "ADB_TASK_FINISHED"" || echo "ADB_TASK_FINISHED". The second echo runs on the
+            // computer when adb fails, e.g. for an offline or unknown serial.
+            string cmdRoot = string.Format("adb -s {0} shell \"{1}{2}\" || {2}", serialNumber, commands, endmark);
             SyncCmdExcute(cmdRoot);
         }
 
         /// <summary>
-        /// Blocks until cmd.exe exits. This relies on the output handler writing "exit", so if the
-        /// end marker never arrives the call does not return.
+        /// Blocks until cmd.exe exits. This relies on the output handler writing "exit" on a match
+        /// or on the end marker, which the device or, when adb fails, the computer echoes.
         /// </summary>
         private void SyncCmdExcute(string paramsStr)
         {

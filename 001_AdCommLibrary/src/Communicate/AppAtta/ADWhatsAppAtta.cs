@@ -112,9 +112,9 @@ namespace AdCommLibrary.Communicate.AppAtta
             String message = "";
             try
             {
-                // CurrCount is reset here while CurrSize is not, so progress can carry over bytes
-                // from an earlier export.
+                // CurrSize, which the progress handler adds to, starts from 0 for each export.
                 CurrCount = 0;
+                CurrSize = 0;
                 TotalSize = docList.Sum(v => v.fileSize);
                 socketExport = SocketFactory.getInstence().GetSocket(this.SerialNumber);
                 CoreSocket.GetFileRateEvent +=new CoreAndroidSocket.GetFileRateHandler( CoreSocket_FileRateEvent);

@@ -179,6 +179,7 @@ namespace AdCommLibrary.Communicate.Contact
             }
             catch (Exception exception)
             {
+                execResult = "0001";
                 LogMessager.WriteInfo("Add contact exception:" + exception.Message);
             }
             finally
@@ -201,8 +202,10 @@ namespace AdCommLibrary.Communicate.Contact
                 return "0002";
 
             Socket socket = null;
+            string execResult = "0000";
             try
             {
+                int failedCount = 0;
                 socket = SocketFactory.getInstence().GetSocket(SerialNumber);
 
 
@@ -216,11 +219,19 @@ namespace AdCommLibrary.Communicate.Contact
                     //Set the command parameters
                     string exchangeJson = CreateNoParamsJsonCommand(CommunicateCategory.CONTACT, EnumOperate.DELETE, paramDic);
                     //Query data
-                    GetSocketQueryContent(socket, exchangeJson);
+                    if (GetSocketQueryContent(socket, exchangeJson) != "0000")
+                        failedCount++;
+                }
+
+
+                if (failedCount > 0)
+                {
+                    execResult = "0000|FAILED:" + failedCount.ToString();
                 }
             }
             catch (Exception exception)
             {
+                execResult = "0001";
                 LogMessager.WriteInfo("Delete contact exception:" + exception.Message);
             }
             finally
@@ -230,7 +241,7 @@ namespace AdCommLibrary.Communicate.Contact
 
 
             #endregion
-            return "0000";
+            return execResult;
         }
 
 

@@ -85,7 +85,7 @@ namespace AdCommLibrary.Communicate.Permission
                     IsRunning = _arMonitorDevice.OnInstallAPKDeniedEvent(serialNumber);
                     if (IsRunning)
                     {
-                        CheckAPKAndInstall(serialNumber);
+                        IsRunning = CheckAPKAndInstall(serialNumber);
                     }
                 }
             }

@@ -215,9 +215,11 @@ namespace AdCommLibrary.Communicate.Permission
             string jsonStr = JsonConvert.SerializeObject(command);
 
             String resultText = "";
+            bool answered = false;
             CoreAndroidSocket socketCore = new CoreAndroidSocket();
             int state = socketCore.CirculReceiveBytes(jsonStr, _socket, (byte[] data) =>
             {
+                answered = true;
                 if (data != null && data.Length > 0)
                 {
                     resultText = System.Text.Encoding.UTF8.GetString(data);
@@ -235,9 +237,8 @@ namespace AdCommLibrary.Communicate.Permission
                 }
             }, 4000, 2);
 
-            // A nonzero state is reported as "0001". The callback may already have fired, so
-            // subscribers may see two results.
-            if (state != 0 && PermissionResultEvent != null)
+            // A nonzero state is reported as "0001" unless the callback has already given a result.
+            if (state != 0 && !answered && PermissionResultEvent != null)
             {
                 CloseSocket();
                 PermissionResultEvent("0001");

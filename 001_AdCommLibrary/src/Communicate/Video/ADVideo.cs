@@ -147,9 +147,9 @@ namespace AdCommLibrary.Communicate.Video
             string result = "";
             try
             {
-                // CurrCount is reset here, but CurrSize, which the progress handler adds to, is
-                // not. A second export on the same instance starts from the previous total.
+                // CurrSize, which the progress handler adds to, starts from 0 for each export.
                 CurrCount = 0;
+                CurrSize = 0;
                 TotalSize = exportList.Sum(v => v.size);// 计算传输大小
                 socketExport = SocketFactory.getInstence().GetSocket(SerialNumber);
 
