@@ -124,6 +124,27 @@ namespace PhoneManager.Tests
             Assert.Equal("5550102", bob.PhoneNumber.Single().Value);
             var ann = dal.ContactDelItemList.Single(c => c.RawContactId == 1);
             Assert.Equal("5550101", ann.PhoneNumber.Single().Value);
+
+            // a copy with nothing deleted still gives its live contacts; one whose mimetypes can't be read fails
+            File.Delete(Path.Combine(folder, "contacts2.db"));
+            MakeDatabase("contacts2.db", "CREATE TABLE mimetypes (_id INTEGER PRIMARY KEY, mimetype TEXT)",
+                "INSERT INTO mimetypes VALUES (7, 'vnd.android.cursor.item/name')",
+                "CREATE TABLE data (_id INTEGER PRIMARY KEY, mimetype_id INTEGER, raw_contact_id INTEGER, data1 TEXT, data2 TEXT, data3 TEXT, data7 TEXT, data8 TEXT, data9 TEXT, data10 TEXT)",
+                "INSERT INTO data (mimetype_id, raw_contact_id, data1, data2, data3) VALUES (7, 1, 'Ann Lee', 'Lee', 'Ann')");
+            ContactDBDAL live = new ContactDBDAL();
+            Assert.True(live.InitNormalDataBase(folder));
+            live.QueryDataBaseDelData();
+            Assert.Equal("Ann Lee", Assert.Single(live.ContactDelItemList).ContactName);
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "contacts2.db")))
+            using (SQLiteCommand drop = new SQLiteCommand("DROP TABLE mimetypes; CREATE TABLE mimetypes (_id INTEGER PRIMARY KEY, kind TEXT)", connection))
+            {
+                connection.Open();
+                drop.ExecuteNonQuery();
+            }
+            SQLiteConnection.ClearAllPools();
+            ContactDBDAL broken = new ContactDBDAL();
+            Assert.True(broken.InitNormalDataBase(folder));
+            Assert.False(broken.QueryCareTableModel());
         }
 
         [Fact]
@@ -168,6 +189,17 @@ namespace PhoneManager.Tests
             Assert.Equal(new[] { "Running late, sorry", "Your parcel has shipped" }, messages.Where(m => m.SmsType == 0).Select(m => m.SmsText).OrderBy(t => t));
             Assert.Equal(1700000100000, messages.Single(m => m.SmsText == "Running late, sorry").Date);
             Assert.Contains(dal.SMSDelItemList, chat => chat.Address == "+15550102");
+
+            // deleted messages without an address around two from one sender, who keeps one chat
+            Directory.CreateDirectory(Path.Combine(folder, "dee"));
+            MakeDatabase(Path.Combine("dee", "mmssms.db"),
+                "CREATE TABLE sms (_id INTEGER PRIMARY KEY, thread_id INTEGER, address TEXT, date INTEGER, read INTEGER, seen INTEGER, type INTEGER, body TEXT)",
+                "INSERT INTO sms (thread_id, address, date, read, seen, type, body) VALUES (4, '', 1700000500000, 1, 1, 3, 'Draft one'), (5, '+15550104', 1700000600000, 1, 1, 1, 'First from Dee'), (5, '+15550104', 1700000700000, 1, 1, 1, 'Second from Dee'), (6, '', 1700000800000, 1, 1, 3, 'Draft two')",
+                "DELETE FROM sms");
+            SMSDBDAL dee = new SMSDBDAL();
+            Assert.True(dee.InitNormalDataBase(Path.Combine(folder, "dee")));
+            dee.QueryDataBaseDelData();
+            Assert.Equal(2, Assert.Single(dee.SMSDelItemList, chat => chat.Address == "+15550104").MessageList.Count);
         }
 
         [Fact]
@@ -235,6 +267,19 @@ namespace PhoneManager.Tests
             Assert.Equal(1, deleted.IsFromMe);
             Assert.Equal(1700000200000, deleted.MsgDate);
             Assert.Equal("Ann", Assert.Single(dal.MatchContactName()).DisplayName);
+
+            // a copy without chat_list still gives the deleted message, in a chat of its own
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "msgstore.db")))
+            using (SQLiteCommand drop = new SQLiteCommand("DROP TABLE chat_list", connection))
+            {
+                connection.Open();
+                drop.ExecuteNonQuery();
+            }
+            SQLiteConnection.ClearAllPools();
+            WhatsAppDBDAL noList = new WhatsAppDBDAL();
+            Assert.True(noList.InitNormalDataBase(folder));
+            Assert.True(noList.QueryDataBaseData());
+            Assert.Equal("Yes, 7pm at the usual place", Assert.Single(noList.WAChatItemList).MsgModelList.Single().MsgText);
         }
 
         private const string Surprise = "Carol: the surprise party is on Saturday at seven, so please keep it quiet and bring something small for the gift table";

@@ -71,8 +71,12 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
 
         private void GroupExist(List<ContactDALModel> contactExist)
         {
-            // When the scan recovered nothing, the list is still null and the live rows are not
-            // added either.
+            // When the scan recovered nothing, the list is still null; it is made here for the
+            // live rows.
+            if (ContactDelItemList == null && contactExist != null && contactExist.Count > 0)
+            {
+                ContactDelItemList = new List<ContactDALModel>();
+            }
             if (ContactDelItemList != null)
             {
                 if (contactExist != null)
@@ -194,10 +198,10 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                 catch (Exception e)
                 {
 					LogMessager.WriteInfo("Message:" + e.ToString());
+					ret = false;
 				}
 
-                // The connection is closed even when the lookup threw, but the result then stays
-                // true unless a check above set it false.
+                // The connection is closed even when the lookup threw; the result is then false.
                 CloseDBCon(true);
 
                 return ret;
@@ -639,6 +643,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
 					model.City = item.City;
 					model.Province = item.Province;
 					model.PostCode = item.PostCode;
+					model.Country = item.Country;
                     ret.Add(model);
                 }
             }

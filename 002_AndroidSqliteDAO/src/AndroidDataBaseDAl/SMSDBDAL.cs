@@ -742,9 +742,9 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     SMSChatDALModel chatModel = null;
                     foreach (SMSChatDALModel tem in SMSDelItemList)
                     {
-                        // Stops the whole search, not just this chat, at the first chat with no
-                        // addresses, so chats after it are never compared.
-                        if (tem.AddressList.Count == 0) break;
+                        // A chat with no addresses is skipped; the chats after it are still
+                        // compared.
+                        if (tem.AddressList.Count == 0) continue;
                         // Compares against tem.Address, the chat's first sender, rather than the
                         // AddressList entry.
                         if (tem.AddressList.Count == 1)

@@ -70,10 +70,11 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                 if (WAChatItemList != null && WAChatItemList.Count > 0)
                 {
                     SysLog.LogMessager.WriteInfo("ChatList count:" + WAChatItemList.Count.ToString());
-                    // Skipping here returns without closing the connection and without the
-                    // deleted-data pass.
+                    // Skipping here closes the connection and returns without the deleted-data
+                    // pass.
                     if (IsSkip)
                     {
+                        CloseDBCon(true);
                         return false;
                     }
                     //查询群成员
@@ -499,6 +500,11 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
         {
             SysLog.LogMessager.WriteInfo("QueryDataBaseDelData method.start query whatsapp deleted datas.");
             Boolean isBool = false;
+            // Recovered messages are filed into this list, which no chat_list may have made.
+            if (WAChatItemList == null)
+            {
+                WAChatItemList = new List<WAChatDALModel>();
+            }
             // Shared single instance that scans the file and calls GetResultJson back with
             // recovered rows.
             DelDataSingleStand dds = DelDataSingleStand.CreateInstence();
