@@ -249,8 +249,8 @@ namespace Core.Tracing.GA4
             string value = "";
             try
             {
-                ManagementClass mc = new ManagementClass("Win32_OperatingSystem");
-                ManagementObjectCollection moc = mc.GetInstances();
+                using (ManagementClass mc = new ManagementClass("Win32_OperatingSystem"))
+                using (ManagementObjectCollection moc = mc.GetInstances())
                 if (moc != null)
                 {
                     foreach (ManagementObject mo in moc)

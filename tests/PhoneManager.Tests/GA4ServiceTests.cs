@@ -66,6 +66,7 @@ namespace PhoneManager.Tests
                     Assert.Equal(label, (string)ev["params"]["el"]);
                     Assert.Equal("PhoneManager_3.0", (string)ev["params"]["soft_productversion"]);
                     Assert.Equal("2.1", (string)ev["params"]["soft_trackversion"]);
+                    Assert.Equal("1", (string)ev["params"]["engagement_time_msec"]);
                 }
             }
             finally

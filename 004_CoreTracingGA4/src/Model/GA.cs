@@ -43,6 +43,7 @@ namespace Core.Tracing.GA4.Model
         [DataMember(Name = "ea")]
         public string eventAction;
 
+        [DataMember(Name = "engagement_time_msec")]
         public string engagement_time_msec = "1";
 
         [DataMember(Name = "el")]
