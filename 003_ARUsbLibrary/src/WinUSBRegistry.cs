@@ -94,7 +94,7 @@ namespace ARUsbLibrary
                 LogMessager.WriteInfo("Name:" + adbPnPModel.Name + "        Description:" + adbPnPModel.Description);
                 flagCount++;
             }else  {                
-                 adbPnPModel = usbPnpEntityList.Find(u => u.Service =="winusb" || u.Service == "WINUSB");
+                 adbPnPModel = usbPnpEntityList.Find(u => string.Equals(u.Service, "winusb", StringComparison.OrdinalIgnoreCase));
                 if (adbPnPModel != null)
                 {
                     LogMessager.WriteInfo("Name1:" + adbPnPModel.Name + "        Description1:" + adbPnPModel.Description);
@@ -178,6 +178,10 @@ namespace ARUsbLibrary
                 }
                 finally
                 {
+                    if (key2 != null)
+                    {
+                        key2.Close();
+                    }
                     key2 = null;
                 }
             }
@@ -244,6 +248,7 @@ namespace ARUsbLibrary
                 
                 List<string> fList = new List<string>();
                 string[] subNames = key2.GetSubKeyNames();
+                key2.Close();
                 if (subNames == null || subNames.Count() == 0)
                 {
                     return -1;
@@ -279,6 +284,7 @@ namespace ARUsbLibrary
                         if (rKey2 != null)
                         {
                             string[] subNames2 = rKey2.GetSubKeyNames();
+                            rKey2.Close();
                             if (subNames2 != null && subNames2.Count() > 0)
                             {
                                 foreach (string subName2 in subNames2)
@@ -330,6 +336,7 @@ namespace ARUsbLibrary
 
                                             }
                                         }
+                                        rKey3.Close();
                                     }
                                     else
                                     {
@@ -406,6 +413,7 @@ namespace ARUsbLibrary
 
                 List<string> fList = new List<string>();
                 string[] subNames = key2.GetSubKeyNames();
+                key2.Close();
                 if (subNames == null || subNames.Count() == 0)
                 {
                     return "0001";
@@ -436,6 +444,7 @@ namespace ARUsbLibrary
                         if (rKey2 != null)
                         {
                             string[] subNames2 = rKey2.GetSubKeyNames();
+                            rKey2.Close();
                             if (subNames2 != null && subNames2.Count() > 0)
                             {
                                 foreach (string subName2 in subNames2)
@@ -486,6 +495,7 @@ namespace ARUsbLibrary
 
                                             }
                                         }
+                                        rKey3.Close();
                                     }
                                     else
                                     {
