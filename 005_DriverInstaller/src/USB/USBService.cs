@@ -58,6 +58,7 @@ namespace DriverInstaller.USB
                     isDebug = tmpDebugInfo.DebugOpenState;
                 }
             }
+            moc.Dispose();
             
            
         }

@@ -17,7 +17,7 @@ namespace DriverInstaller.Utilities
     {
 
         [DllImport("kernel32")]
-        public static extern long WritePrivateProfileString(string section,
+        public static extern int WritePrivateProfileString(string section,
                                                             string key,
                                                             string val,
                                                             string filePath);

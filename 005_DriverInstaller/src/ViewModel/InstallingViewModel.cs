@@ -613,7 +613,13 @@ namespace DriverInstaller.ViewModel
                         _donwloadDict.Add("localPath", LocalDriverPath);
                     }
 
-                    dowloadTool.DownlodToPC(LocalDriverPath, url);
+                    // A request that fails before any reply gives no completion callback, which
+                    // would clear dowloadTool; it is handled as an interrupted download.
+                    DownloadWebFile tool = dowloadTool;
+                    if (!tool.DownlodToPC(LocalDriverPath, url) && dowloadTool == tool)
+                    {
+                        DownLoadPackCompleted(false, false, LocalDriverPath);
+                    }
                 }
                 catch
                 {
