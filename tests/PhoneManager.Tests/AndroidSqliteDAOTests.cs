@@ -17,7 +17,7 @@ namespace PhoneManager.Tests
             Directory.CreateDirectory(folder);
         }
 
-        /// <summary>Runs the statements on a new database file in the backup folder, secure_delete off.</summary>
+        /// <summary>Runs the statements on a database file in the backup folder (made if new), secure_delete off.</summary>
         private string MakeDatabase(string name, params string[] statements)
         {
             string path = Path.Combine(folder, name);
@@ -135,13 +135,7 @@ namespace PhoneManager.Tests
             Assert.True(live.InitNormalDataBase(folder));
             live.QueryDataBaseDelData();
             Assert.Equal("Ann Lee", Assert.Single(live.ContactDelItemList).ContactName);
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "contacts2.db")))
-            using (SQLiteCommand drop = new SQLiteCommand("DROP TABLE mimetypes; CREATE TABLE mimetypes (_id INTEGER PRIMARY KEY, kind TEXT)", connection))
-            {
-                connection.Open();
-                drop.ExecuteNonQuery();
-            }
-            SQLiteConnection.ClearAllPools();
+            MakeDatabase("contacts2.db", "DROP TABLE mimetypes", "CREATE TABLE mimetypes (_id INTEGER PRIMARY KEY, kind TEXT)");
             ContactDBDAL broken = new ContactDBDAL();
             Assert.True(broken.InitNormalDataBase(folder));
             Assert.False(broken.QueryCareTableModel());
@@ -269,13 +263,7 @@ namespace PhoneManager.Tests
             Assert.Equal("Ann", Assert.Single(dal.MatchContactName()).DisplayName);
 
             // a copy without chat_list still gives the deleted message, in a chat of its own
-            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "msgstore.db")))
-            using (SQLiteCommand drop = new SQLiteCommand("DROP TABLE chat_list", connection))
-            {
-                connection.Open();
-                drop.ExecuteNonQuery();
-            }
-            SQLiteConnection.ClearAllPools();
+            MakeDatabase("msgstore.db", "DROP TABLE chat_list");
             WhatsAppDBDAL noList = new WhatsAppDBDAL();
             Assert.True(noList.InitNormalDataBase(folder));
             Assert.True(noList.QueryDataBaseData());

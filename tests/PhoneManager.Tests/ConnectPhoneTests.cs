@@ -30,6 +30,14 @@ namespace PhoneManager.Tests
             return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
         }
 
+        /// <summary>What the USB arrival of the phone raises, then the adb check of it; true when adb lists it.</summary>
+        private static bool PlugIn(ARMonitorDevice monitor, string serial)
+        {
+            Call(monitor, "deviceMonitor_DeviceConnectingEvent", new UsbDeviceInfo { Vid = "VID_18D1", Pid = "PID_4EE7", Serialnumber = serial });
+            return (bool)Call(typeof(ARMonitorDevice).GetField("_deviceMonitor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor),
+                "GetAdbDeviceStatus", serial, "VID_18D1&PID_4EE7");
+        }
+
         [Fact]
         public void APluggedInPhoneGetsTheCompanionStartedAndIsReportedWithItsInfo()
         {
@@ -44,11 +52,7 @@ namespace PhoneManager.Tests
             monitor.ARDeviceConnectedEvent += device => { lock (connected) connected.Add(device); done.Set(); };
             monitor.RegisterDevicesMonitor(); // WMI is Windows-only: the watcher is not set up here
 
-            // what the USB arrival raises, then the adb check of the arrived phone
-            UsbDeviceInfo usb = new UsbDeviceInfo { Vid = "VID_18D1", Pid = "PID_4EE7", Serialnumber = "CONN1" };
-            Call(monitor, "deviceMonitor_DeviceConnectingEvent", usb);
-            bool listed = (bool)Call(typeof(ARMonitorDevice).GetField("_deviceMonitor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor),
-                "GetAdbDeviceStatus", "CONN1", "VID_18D1&PID_4EE7");
+            bool listed = PlugIn(monitor, "CONN1");
             DeviceInfo second = new DeviceInfo { SerialNumber = "CONN2" };
 
             Assert.True(listed);
@@ -76,10 +80,7 @@ namespace PhoneManager.Tests
             monitor.ARDeviceConnectedEvent += device => done.Set();
             monitor.RegisterDevicesMonitor();
 
-            Call(monitor, "deviceMonitor_DeviceConnectingEvent", new UsbDeviceInfo { Vid = "VID_18D1", Pid = "PID_4EE7", Serialnumber = "UPD1" });
-            Call(typeof(ARMonitorDevice).GetField("_deviceMonitor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor),
-                "GetAdbDeviceStatus", "UPD1", "VID_18D1&PID_4EE7");
-
+            Assert.True(PlugIn(monitor, "UPD1"));
             Assert.True(done.WaitOne(15000));
             Assert.Equal(1, failed);
         }

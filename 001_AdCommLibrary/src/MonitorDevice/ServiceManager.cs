@@ -63,25 +63,11 @@ namespace AdCommLibrary.MonitorDevice
         }
 
         /// <summary>
-        /// The timer is closed on its first tick. Like the socket message, it stops the logcat
-        /// watch. The event is taken out before it is raised, so it is raised once in all.
+        /// The 20 s fallback ends the wait as the socket message does.
         /// </summary>
         void Heart_Tick(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (dTimer != null)
-            {
-                dTimer.Close();
-            }
-            AdbHelper.KillAdbProcess();
-            if (shellCmd != null)
-            {
-                shellCmd.cmdResultEvent -= new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
-            }
-            SocketPrepareCompleteHandler handler = System.Threading.Interlocked.Exchange(ref SocketPrepareCompleteEvent, null);
-            if (handler != null)
-            {
-                handler(this);
-            }
+            SocketPrepared();
         }
 
         void shellCmd_cmdResultEvent(string cmdResult)
@@ -90,26 +76,34 @@ namespace AdCommLibrary.MonitorDevice
             {
                 return;
             }
-            //先杀死进行，再回调
             if (cmdResult.Contains("calriVioAndroid_Socket_Listenning"))
             {
-                // Whichever of this path and the timer comes first raises
-                // SocketPrepareCompleteEvent.
-                AdbHelper.KillAdbProcess();
+                SocketPrepared();
+            }
+        }
 
-                if (dTimer != null)
-                {
-                    dTimer.Close();
-                }
-                if (shellCmd != null)
-                {
-                    shellCmd.cmdResultEvent -= new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
-                }
-                SocketPrepareCompleteHandler handler = System.Threading.Interlocked.Exchange(ref SocketPrepareCompleteEvent, null);
-                if (handler != null)
-                {
-                    handler(this);
-                }
+        /// <summary>
+        /// Stops the logcat watch and the timer, then raises SocketPrepareCompleteEvent. The event
+        /// is taken out before it is raised, so whichever of the socket message and the timer
+        /// comes first raises it, once.
+        /// </summary>
+        private void SocketPrepared()
+        {
+            //先杀死进行，再回调
+            AdbHelper.KillAdbProcess();
+
+            if (dTimer != null)
+            {
+                dTimer.Close();
+            }
+            if (shellCmd != null)
+            {
+                shellCmd.cmdResultEvent -= new ShellCmd.CmdResultEventHandler(shellCmd_cmdResultEvent);
+            }
+            SocketPrepareCompleteHandler handler = System.Threading.Interlocked.Exchange(ref SocketPrepareCompleteEvent, null);
+            if (handler != null)
+            {
+                handler(this);
             }
         }
     }
