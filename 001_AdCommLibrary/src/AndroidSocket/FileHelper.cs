@@ -36,24 +36,24 @@ namespace AdCommLibrary.AndroidSocket
                 }
             }
     
-            var numNao = 1;
+            var copyNumber = 1;
             string modifyPath = "";
             while (true)
             {
                 if (string.IsNullOrEmpty(ext))
                 {
-                    modifyPath = name + "(" + numNao + ")";
+                    modifyPath = name + "(" + copyNumber + ")";
                 }
                 else
                 {
-                    modifyPath = name + "(" + numNao + ")" + ext;
+                    modifyPath = name + "(" + copyNumber + ")" + ext;
                 }
                 var results = list.Where(t => t.Equals(modifyPath));
                 if (results == null || results.Count() == 0)
                 {
                     break;
                 }
-                numNao++;
+                copyNumber++;
             }
             
             return modifyPath;

@@ -30,10 +30,9 @@ namespace AdCommLibrary.Cmd
         {
             if (!string.IsNullOrEmpty(e.Data))
             {
-                string outputValue = e.Data;
                 if (this.cmdResultEvent != null)
                 {
-                    this.cmdResultEvent(outputValue);
+                    this.cmdResultEvent(e.Data);
                 }
             }
         }
@@ -99,7 +98,7 @@ namespace AdCommLibrary.Cmd
 
                 process.Start();
                outputValue = process.StandardOutput.ReadToEnd();
-               string errorMessage = process.StandardError.ReadToEnd();
+               process.StandardError.ReadToEnd();
                process.WaitForExit();
                process.Close();
             }

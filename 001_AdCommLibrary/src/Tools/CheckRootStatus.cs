@@ -19,7 +19,7 @@ namespace AdCommLibrary.Tools
         readonly string[] ROOTNAME = new string[] { "su", "su8", "bdsu" };
         String _rootName = "";
         String _pathDir = "";
-        System.Diagnostics.Process progress;
+        System.Diagnostics.Process process;
 
         /// <summary>
         /// Rootname. Example:su
@@ -72,9 +72,9 @@ namespace AdCommLibrary.Tools
                         {
                             IsRoot = true;
                             RootName = paramStr;
-                            if (progress != null)
+                            if (process != null)
                             {
-                                progress.StandardInput.WriteLine("exit");
+                                process.StandardInput.WriteLine("exit");
                             }
                             return;
                         }
@@ -85,9 +85,9 @@ namespace AdCommLibrary.Tools
                 // the line printed by the device's echo, without "shell", ends the session.
                 if (data.Contains("ADB_TASK_FINISHED") && !data.Contains("shell"))
                 {
-                    if (progress != null)
+                    if (process != null)
                     {
-                         progress.StandardInput.WriteLine("exit");
+                         process.StandardInput.WriteLine("exit");
                     }
                 }
             }
@@ -164,21 +164,21 @@ namespace AdCommLibrary.Tools
         /// </summary>
         private void SyncCmdExcute(string paramsStr)
         {
-            progress = new System.Diagnostics.Process();
-            progress.StartInfo.CreateNoWindow = true;
-            progress.StartInfo.FileName = "cmd.exe";
-            progress.StartInfo.UseShellExecute = false;
-            progress.StartInfo.RedirectStandardError = true;
-            progress.OutputDataReceived += new System.Diagnostics.DataReceivedEventHandler(process_OutputDataReceived);
-            progress.StartInfo.RedirectStandardInput = true;
-            progress.StartInfo.RedirectStandardOutput = true;
-            progress.Start();
+            process = new System.Diagnostics.Process();
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.FileName = "cmd.exe";
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardError = true;
+            process.OutputDataReceived += new System.Diagnostics.DataReceivedEventHandler(process_OutputDataReceived);
+            process.StartInfo.RedirectStandardInput = true;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.Start();
             // The command is written before BeginOutputReadLine, so the output handler sees the
             // output from its start.
-            progress.StandardInput.WriteLine(paramsStr);
-            progress.BeginOutputReadLine();
-            progress.WaitForExit();
-            progress.Close();
+            process.StandardInput.WriteLine(paramsStr);
+            process.BeginOutputReadLine();
+            process.WaitForExit();
+            process.Close();
         }
     }
 }

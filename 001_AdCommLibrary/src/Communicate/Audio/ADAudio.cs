@@ -180,7 +180,7 @@ namespace AdCommLibrary.Communicate.Audio
                     co.Params.Add("fileName", fileName);
                     // The tick count ties the uploaded file to the SYNC message sent after it with
                     // the same uniqueId.
-                    string uniqueId = DateTime.Now.Ticks.ToString(); ;
+                    string uniqueId = DateTime.Now.Ticks.ToString();
                     co.Params.Add("uniqueId", uniqueId);
                     OnSingleTransferItemEvent(fileName);
                     

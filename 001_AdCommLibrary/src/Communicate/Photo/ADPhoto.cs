@@ -184,9 +184,9 @@ namespace AdCommLibrary.Communicate.Photo
                 return default(T);
             }
 
-            // Entries that share a url are collapsed by item_collection_DistinctBy_url. T must
+            // Entries that share a url are collapsed by PhotoUrlComparer. T must
             // accept a List<PhotoModel> through Convert.ChangeType, or the cast throws.
-            return (T)Convert.ChangeType(result.Distinct(new item_collection_DistinctBy_url()).ToList(), typeof(T));
+            return (T)Convert.ChangeType(result.Distinct(new PhotoUrlComparer()).ToList(), typeof(T));
         }
 
         /// <summary>
@@ -623,7 +623,6 @@ namespace AdCommLibrary.Communicate.Photo
             }
 
             string resultStr = "0001";
-            photos = deleteObject as List<PhotoModel>;
             Socket socket = null;
             try
             {
@@ -677,7 +676,7 @@ namespace AdCommLibrary.Communicate.Photo
             // Rounded to two decimals before scaling, so the steps are whole percents; for
             // example, 150/400 gives 0.38, which becomes 38. A TotalSize of zero yields NaN or
             // Infinity.
-            Double rate = Math.Round(((double)CurrSize / (double)TotalSize), 2) * 100;
+            Double rate = Math.Round(CurrSize / (double)TotalSize, 2) * 100;
             OnTransferProgressEvent(rate);
         }
 

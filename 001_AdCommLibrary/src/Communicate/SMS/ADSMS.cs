@@ -95,13 +95,13 @@ namespace AdCommLibrary.Communicate.SMS
         /// <summary>
         /// 查询短信会话对应联系人的头像
         /// </summary>
-        /// <param name="smsThreadsList"></param>
-        private void GetSMSThreadImages(ThreadsEntity smsThreadsList)
+        /// <param name="thread"></param>
+        private void GetSMSThreadImages(ThreadsEntity thread)
         {
             // The query socket acts as a liveness flag: after StopQuery clears it, picture fetches
             // stop.
             if (socketQuery == null) return;
-            if (smsThreadsList == null) return;
+            if (thread == null) return;
              Socket socket = null;
             try
             {
@@ -109,7 +109,7 @@ namespace AdCommLibrary.Communicate.SMS
                 // receiving threads.
                 socket = SocketFactory.getInstence().GetSocket(SerialNumber);
                 Dictionary<string, string> dict = new Dictionary<string, string>();
-                dict.Add("contactId", smsThreadsList.contactId.ToString());
+                dict.Add("contactId", thread.contactId.ToString());
                 var getHeadImagesCommand = CreateNoParamsJsonCommand(CommunicateCategory.SMS, EnumOperate.THUMBNAIL, dict);
 
                 byte[] resultData = GetBytesSocketQueryContent(socket, getHeadImagesCommand, 5000);
@@ -122,7 +122,7 @@ namespace AdCommLibrary.Communicate.SMS
                     {
                         return;
                     }
-                    smsThreadsList.headerImage = resultData;
+                    thread.headerImage = resultData;
                 }
             }
             catch (Exception ex)
@@ -202,12 +202,12 @@ namespace AdCommLibrary.Communicate.SMS
         /// </summary>
         public string CheckAPKIsSMSDefault()
         {
-            string resuleValue = "";
+            string resultValue = "";
             Socket socket = null;
             try
             {
                 socket = SocketFactory.getInstence().GetSocket(SerialNumber);
-                resuleValue = SendImportCommand(socket, EnumOperate.CHECKSMSDEFAPP);
+                resultValue = SendImportCommand(socket, EnumOperate.CHECKSMSDEFAPP);
             }
             catch (Exception)
             {
@@ -216,17 +216,17 @@ namespace AdCommLibrary.Communicate.SMS
             {
                 SocketFactory.getInstence().CloseDisposeSocket(socket, SerialNumber);
             }
-            return resuleValue;
+            return resultValue;
         }
 
         public string ResetDefaultSMSApp()
         {
-            string resuleValue = "";
+            string resultValue = "";
             Socket socket = null;
             try
             {
                 socket = SocketFactory.getInstence().GetSocket(SerialNumber);
-                resuleValue = SendImportCommand(socket, EnumOperate.SETSMSAPP);
+                resultValue = SendImportCommand(socket, EnumOperate.SETSMSAPP);
             }
             catch (Exception)
             {
@@ -235,7 +235,7 @@ namespace AdCommLibrary.Communicate.SMS
             {
                 SocketFactory.getInstence().CloseDisposeSocket(socket, SerialNumber);
             }
-            return resuleValue;
+            return resultValue;
         }
         #region 导入操作
 
@@ -272,9 +272,9 @@ namespace AdCommLibrary.Communicate.SMS
                     OnSingleTransferItemEvent(model.threadsname);
 
                     //Serialize 序列化 
-                    var contactString = JsonConvert.SerializeObject(model);
+                    var threadString = JsonConvert.SerializeObject(model);
                     Dictionary<string, string> dict = new Dictionary<string, string>();
-                    dict.Add("ADDSMS", contactString);
+                    dict.Add("ADDSMS", threadString);
                     string command = CreateNoParamsJsonCommand(CommunicateCategory.SMS, EnumOperate.IMPORT, dict);
 
                     // A one-second timeout per thread. A missing or empty reply counts as neither
@@ -329,8 +329,7 @@ namespace AdCommLibrary.Communicate.SMS
             var responseBytes = GetBytesSocketQueryContent(socket, command, 60000);
             if (responseBytes != null && responseBytes.Length > 0)
             {
-                var responseString = Encoding.Default.GetString(responseBytes);
-                return responseString;
+                return Encoding.Default.GetString(responseBytes);
             }
             else return "";
         }

@@ -37,7 +37,7 @@ namespace AdCommLibrary.Communicate.Video
         private void CoreSocket_FileRateEvent(long filebytes)
         {
             CurrSize += filebytes;
-            double currValue = Math.Round(((double)CurrSize / (double)TotalSize), 2) * 100;
+            double currValue = Math.Round(CurrSize / (double)TotalSize, 2) * 100;
             OnTransferProgressEvent(currValue);
         }
         #region 查询操作

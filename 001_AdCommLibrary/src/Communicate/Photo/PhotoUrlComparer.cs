@@ -7,7 +7,7 @@ namespace AdCommLibrary.Communicate.Photo
     /// <summary>
     /// 多媒体管理器图片照片集合去重
     /// </summary>
-    public class item_collection_DistinctBy_url : IEqualityComparer<PhotoModel>
+    public class PhotoUrlComparer : IEqualityComparer<PhotoModel>
     {
         /// <summary>
         /// Entries without an image URL match only on an equal, non-empty thumbnail URL. On an
