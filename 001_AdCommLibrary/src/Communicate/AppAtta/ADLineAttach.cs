@@ -31,18 +31,18 @@ namespace AdCommLibrary.Communicate.AppAtta
         /// <summary>
         /// 获取图片文件
         /// </summary>
-        /// <param name="attachement_local_uri"></param>
+        /// <param name="attachmentLocalUri"></param>
         /// <returns></returns>
-        public byte[] GetImageAttachment(string attachement_local_uri)
+        public byte[] GetImageAttachment(string attachmentLocalUri)
         {
-            if (string.IsNullOrEmpty(attachement_local_uri)) return null;
+            if (string.IsNullOrEmpty(attachmentLocalUri)) return null;
             byte[] imgBytes = null;
             Socket socketGet = null;
             try
             {
                 socketGet = SocketFactory.getInstence().GetSocket(SerialNumber);
                 Dictionary<string, string> param = new Dictionary<string, string>();
-                param.Add("attachement_local_uri", attachement_local_uri);
+                param.Add("attachement_local_uri", attachmentLocalUri);
                 string operate = this.CreateNoParamsJsonCommand(CommunicateCategory.LINE, EnumOperate.ATTACHMENT, param);
 
                 // The reply is awaited up to 5000; any exception is swallowed and null is
@@ -82,10 +82,10 @@ namespace AdCommLibrary.Communicate.AppAtta
                     co.Category = CommunicateCategory.LINE.ToString();
                     co.Action = EnumOperate.EXPORT.ToString();
                     co.Params = param;
-                    string[] arr1 = filePath.Split('/');
+                    string[] pathParts = filePath.Split('/');
                     // The last segment of the device path gets ".jpg" appended, e.g. "a/b/123"
                     // gives "123.jpg".
-                    string fileName = GetLocalFileName(arr1[arr1.Length - 1]) + ".jpg";
+                    string fileName = GetLocalFileName(pathParts[pathParts.Length - 1]) + ".jpg";
                     OnSingleTransferItemEvent(fileName);
                     // The result of GetFile is ignored, so a failed file still leaves "sucess".
                     CoreSocket.GetFile(JsonConvert.SerializeObject(co), fileName, targetPath, socketExport, 2000, 2);
