@@ -28,7 +28,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
         public bool InitNormalDataBase(string backupPath)
         {
             this.dbPath = Path.Combine(backupPath, "calendar.db");
-            return string.IsNullOrEmpty(this.dbPath) || !File.Exists(this.dbPath) ? false : true;
+            return !string.IsNullOrEmpty(this.dbPath) && File.Exists(this.dbPath);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                         {
                             while (sqLiteDataReader.Read())
                             {
-                                string str = sqLiteDataReader["title"] != DBNull.Value ? sqLiteDataReader["title"].ToString() : "";
+                                string title = sqLiteDataReader["title"] != DBNull.Value ? sqLiteDataReader["title"].ToString() : "";
                                 string description = sqLiteDataReader["description"] != DBNull.Value ? sqLiteDataReader["description"].ToString() : "";
                                 int calendarId = sqLiteDataReader["calendar_id"] != DBNull.Value ? Convert.ToInt32(sqLiteDataReader["calendar_id"]) : 0;
                                 // dtstart and dtend are parsed from their text form, so a
@@ -77,15 +77,15 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                                 // list with this row.
                                 if (this.CalendarDelItemList != null && this.CalendarDelItemList.Count > 0)
                                 {
-                                    if (this.CalendarDelItemList.Find((Predicate<CalendarDALModel>)(c =>
+                                    if (this.CalendarDelItemList.Find(c =>
                                     {
-                                        if (!(c.Summary == str))
+                                        if (!(c.Summary == title))
                                             return false;
                                         return c.StartTime == startTime;
-                                    })) == null)
+                                    }) == null)
                                       this.CalendarDelItemList.Add(new CalendarDALModel()
                                       {
-                                            Summary = str,
+                                            Summary = title,
                                             Description = description,
                                             CalendarId = calendarId,
                                             StartTime = startTime,
@@ -97,7 +97,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                                     this.CalendarDelItemList = new List<CalendarDALModel>();
                                     this.CalendarDelItemList.Add(new CalendarDALModel()
                                     {
-                                        Summary = str,
+                                        Summary = title,
                                         Description = description,
                                         CalendarId = calendarId,
                                         StartTime = startTime,
@@ -125,7 +125,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
         /// </summary>
         public override bool QueryCareTableModel()
         {
-            bool flag = true;
+            bool found = true;
             if (this.OpenDBCon(this.dbPath, true))
             {
                 // Must run before the scan, because GetResultJson looks up calendarList for each
@@ -139,36 +139,36 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     modelList.Add("dtstart");
                     // Only the columns that exist are returned, so careLen can be 1 when one of
                     // the two is absent from this schema.
-                    List<TableModel> numList1 = this.QueryTableColumnIndex(modelList, this.tableName);
-                    if (numList1 == null || numList1.Count == 0)
-                        flag = false;
-                    if (flag)
+                    List<TableModel> keyColumns = this.QueryTableColumnIndex(modelList, this.tableName);
+                    if (keyColumns == null || keyColumns.Count == 0)
+                        found = false;
+                    if (found)
                     {
-                        List<int> intList = new List<int>();
-                        foreach (TableModel tableModel in numList1)
-                            intList.Add(tableModel.Cid);
-                        this.careColumnArray = intList.ToArray();
-                        this.careLen = intList.Count;
-                        List<string> numList2 = new List<string>();
-                        numList2.Add("title");
-                        numList2.Add("description");
-                        numList2.Add("calendar_id");
-                        numList2.Add("allDay");
-                        numList2.Add("dtstart");
-                        numList2.Add("dtend");
-                        this.tableDelModels = this.QueryTableColumnIndex(numList2, this.tableName);
+                        List<int> keyColumnIds = new List<int>();
+                        foreach (TableModel tableModel in keyColumns)
+                            keyColumnIds.Add(tableModel.Cid);
+                        this.careColumnArray = keyColumnIds.ToArray();
+                        this.careLen = keyColumnIds.Count;
+                        List<string> mappedColumnNames = new List<string>();
+                        mappedColumnNames.Add("title");
+                        mappedColumnNames.Add("description");
+                        mappedColumnNames.Add("calendar_id");
+                        mappedColumnNames.Add("allDay");
+                        mappedColumnNames.Add("dtstart");
+                        mappedColumnNames.Add("dtend");
+                        this.tableDelModels = this.QueryTableColumnIndex(mappedColumnNames, this.tableName);
                         if (this.tableDelModels == null || this.tableDelModels.Count == 0)
-                            flag = false;
+                            found = false;
                     }
                 }
                 catch (Exception ex)
                 {
-                    // An exception leaves flag as it was, so a failure after the key columns were
+                    // An exception leaves found as it was, so a failure after the key columns were
                     // found still returns true.
                     LogMessager.WriteInfo("Message:" + ex.ToString());
                 }
                 this.CloseDBCon(true);
-                return flag;
+                return found;
             }
             return false;
         }
@@ -182,16 +182,16 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
         {
             if (string.IsNullOrEmpty(jsonString))
                 return;
-            DelDataSingleStand instence = DelDataSingleStand.CreateInstence();
+            DelDataSingleStand scanner = DelDataSingleStand.CreateInstence();
             Dictionary<string, List<Column>> dictionary = JsonSerializer.Parse<Dictionary<string, List<Column>>>(jsonString);
             if (dictionary == null)
                 return;
             if (this.CalendarDelItemList == null)
                 this.CalendarDelItemList = new List<CalendarDALModel>();
-            TableModel tableModel1 = this.tableDelModels.Find((Predicate<TableModel>)(t => t.Name.ToLower() == "calendar_id"));
+            TableModel calendarIdColumn = this.tableDelModels.Find(t => t.Name.ToLower() == "calendar_id");
             int skipColumnIndex = -1;
-            if (tableModel1 != null)
-                skipColumnIndex = tableModel1.Cid;
+            if (calendarIdColumn != null)
+                skipColumnIndex = calendarIdColumn.Cid;
             foreach (string key in dictionary.Keys)
             {
                 List<Column> columnList = dictionary[key];
@@ -202,22 +202,21 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                         break;
                     if (skipColumnIndex >= 0)
                     {
-                        Column column = columnList.Find((Predicate<Column>)(t => t.columnIndex == skipColumnIndex));
+                        Column column = columnList.Find(t => t.columnIndex == skipColumnIndex);
                         if (column != null && column.vKind == VKIND.VINT)
                         {
                             Convert.ToInt32(column.data, 16);
                         }
                     }
                     CalendarDALModel instance = new CalendarDALModel();
-                    foreach (TableModel tableModel2 in this.tableDelModels)
+                    foreach (TableModel item in this.tableDelModels)
                     {
-                        TableModel item = tableModel2;
                         // Columns are matched to the schema by cid, so a recovered column whose
                         // index is not in tableDelModels is ignored.
-                        Column column1 = columnList.Find((Predicate<Column>)(t => t.columnIndex == item.Cid));
-                        if (column1 != null)
+                        Column matchedColumn = columnList.Find(t => t.columnIndex == item.Cid);
+                        if (matchedColumn != null)
                         {
-                            object propertyValue = instence.ConvertColumnHexTextToObject(column1);
+                            object propertyValue = scanner.ConvertColumnHexTextToObject(matchedColumn);
                             if (propertyValue != null)
                             {
                                 this.properties = instance.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
@@ -228,15 +227,15 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                                     // name, ignoring case. This is a substring test, not an
                                     // equality test, so the first property in reflection order
                                     // that contains the name is the one used.
-                                    if (customAttributes != null && ((IEnumerable<PropertyMappingAttribute>)customAttributes).Count<PropertyMappingAttribute>() != 0 && (!string.IsNullOrEmpty(customAttributes[0].MatchName) && customAttributes[0].MatchName.ToLower().Contains(item.Name.ToLower())))
+                                    if (customAttributes != null && customAttributes.Length != 0 && (!string.IsNullOrEmpty(customAttributes[0].MatchName) && customAttributes[0].MatchName.ToLower().Contains(item.Name.ToLower())))
                                     {
                                         try
                                         {
-                                            if (instence.CheckPropertyTypeIsEqual(propertyInfo, propertyValue))
+                                            if (scanner.CheckPropertyTypeIsEqual(propertyInfo, propertyValue))
                                             {
                                                 if (propertyInfo.PropertyType.Name.ToLower() == "string")
-                                                    propertyValue = (object)CommonTool.FilterTextContent(propertyValue.ToString());
-                                                propertyInfo.SetValue((object)instance, propertyValue, (object[])null);
+                                                    propertyValue = CommonTool.FilterTextContent(propertyValue.ToString());
+                                                propertyInfo.SetValue(instance, propertyValue);
                                             }
                                             // Stops at the first matching property even when the
                                             // type check fails, so one column fills at most one
@@ -256,18 +255,14 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     // CalendarId, or when no Calendars table was read.
                     if (this.calendarList != null && this.calendarList.Count > 0)
                     {
-                        Calendars calendars = this.calendarList.Find((Predicate<Calendars>)(c => c.Id == instance.CalendarId));
+                        Calendars calendars = this.calendarList.Find(c => c.Id == instance.CalendarId);
                         if (calendars != null)
                             instance.CalendarType = calendars;
                     }
                     this.CalendarDelItemList.Add(instance);
                 }
             }
-            string message = "Get deleted calendar data end. count:";
-            int count = this.CalendarDelItemList.Count;
-            string str1 = count.ToString();
-            string text = message + str1;
-            LogMessager.WriteInfo(text);
+            LogMessager.WriteInfo("Get deleted calendar data end. count:" + this.CalendarDelItemList.Count);
         }
 
         /// <summary>
@@ -287,13 +282,13 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
             this.calendarList = new List<Calendars>();
             using (SQLiteCommand sourceCmd = new SQLiteCommand(this.dbConnection))
             {
-                bool flag = false;
+                bool found = false;
                 string str = "";
                 // Newer schemas carry calendar_displayName and the account columns. Older ones
                 // only have _id and name, and the account fields stay unset for them.
                 if (this.CheckColumExist(sourceCmd, "Calendars", "calendar_displayName"))
                 {
-                    flag = true;
+                    found = true;
                     str = "select _id,calendar_displayName,account_name,account_type,name from Calendars";
                 }
                 else
@@ -306,7 +301,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                         Calendars calendars = new Calendars();
                         // Column 0 is _id in both queries.
                         calendars.Id = sqLiteDataReader.GetInt32(0);
-                        if (flag)
+                        if (found)
                         {
                             calendars.CalendarDisplayName = sqLiteDataReader["calendar_displayName"].ToString();
                             calendars.AccountName = sqLiteDataReader["account_name"].ToString();

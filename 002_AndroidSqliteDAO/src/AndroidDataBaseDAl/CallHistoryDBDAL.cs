@@ -41,15 +41,15 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
         public bool QueryDataBaseDelData()
         {
             LogMessager.WriteInfo("QueryDataBaseDelData method.start query call deleted datas.");
-            bool flag = false;
+            bool found = false;
             if (this.QueryCareTableModel())
-                flag = DelDataSingleStand.CreateInstence().QueryDelData(this.dbPath, this.tableName, new DelDataSingleStand.GetJson(this.GetResultJson), this.careColumnArray, this.careLen, true);
-            return flag;
+                found = DelDataSingleStand.CreateInstence().QueryDelData(this.dbPath, this.tableName, new DelDataSingleStand.GetJson(this.GetResultJson), this.careColumnArray, this.careLen, true);
+            return found;
         }
 
         public override bool QueryCareTableModel()
         {
-            bool flag = true;
+            bool found = true;
             if (this.OpenDBCon(this.dbPath, true))
             {
                 try
@@ -60,28 +60,28 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     modelList.Add("type");
                     // date and type are the key columns handed to the scanner. Only those present
                     // in this schema are used.
-                    List<TableModel> numList1 = this.QueryTableColumnIndex(modelList, this.tableName);
-                    if (numList1 == null || numList1.Count == 0)
-                        flag = false;
-                    if (flag)
+                    List<TableModel> keyColumns = this.QueryTableColumnIndex(modelList, this.tableName);
+                    if (keyColumns == null || keyColumns.Count == 0)
+                        found = false;
+                    if (found)
                     {
-                        List<int> intList = new List<int>();
-                        foreach (TableModel tableModel in numList1)
-                            intList.Add(tableModel.Cid);
-                        this.careColumnArray = intList.ToArray();
-                        this.careLen = intList.Count;
-                        List<string> numList2 = new List<string>();
-                        numList2.Add("number");
-                        numList2.Add("date");
-                        numList2.Add("duration");
-                        numList2.Add("type");
-                        numList2.Add("name");
-                        numList2.Add("city_id");
-                        numList2.Add("countryiso");
-                        numList2.Add("geocoded_location");
-                        this.tableDelModels = this.QueryTableColumnIndex(numList2, this.tableName);
+                        List<int> keyColumnIds = new List<int>();
+                        foreach (TableModel tableModel in keyColumns)
+                            keyColumnIds.Add(tableModel.Cid);
+                        this.careColumnArray = keyColumnIds.ToArray();
+                        this.careLen = keyColumnIds.Count;
+                        List<string> mappedColumnNames = new List<string>();
+                        mappedColumnNames.Add("number");
+                        mappedColumnNames.Add("date");
+                        mappedColumnNames.Add("duration");
+                        mappedColumnNames.Add("type");
+                        mappedColumnNames.Add("name");
+                        mappedColumnNames.Add("city_id");
+                        mappedColumnNames.Add("countryiso");
+                        mappedColumnNames.Add("geocoded_location");
+                        this.tableDelModels = this.QueryTableColumnIndex(mappedColumnNames, this.tableName);
                         if (this.tableDelModels == null || this.tableDelModels.Count == 0)
-                            flag = false;
+                            found = false;
                     }
                 }
                 catch (Exception ex)
@@ -89,7 +89,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     LogMessager.WriteInfo("Message:" + ex.ToString());
                 }
                 this.CloseDBCon(true);
-                return flag;
+                return found;
             }
             return false;
         }
@@ -107,7 +107,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                 return;
             if (this.CallHistoryDelItemList == null)
                 this.CallHistoryDelItemList = new List<CallHistoryDALModel>();
-            DelDataSingleStand instence = DelDataSingleStand.CreateInstence();
+            DelDataSingleStand scanner = DelDataSingleStand.CreateInstence();
             foreach (string key in dictionary.Keys)
             {
                 List<Column> columnList = dictionary[key];
@@ -119,16 +119,14 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     try
                     {
                         CallHistoryDALModel instance = new CallHistoryDALModel();
-                        foreach (TableModel tableModel1 in this.tableDelModels)
+                        foreach (TableModel item in this.tableDelModels)
                         {
-                            TableModel item = tableModel1;
-                            Column column1 = columnList.Find((Predicate<Column>)(t => t.columnIndex == item.Cid));
-                            if (column1 != null)
+                            Column matchedColumn = columnList.Find(t => t.columnIndex == item.Cid);
+                            if (matchedColumn != null)
                             {
                                 // A column whose value cannot be converted is skipped, and the
                                 // remaining columns are still tried.
-                                object propertyValue = instence.ConvertColumnHexTextToObject(column1);
-                                CallHistoryDALModel historyDalModel = instance;
+                                object propertyValue = scanner.ConvertColumnHexTextToObject(matchedColumn);
                                 if (propertyValue != null)
                                 {
                                     this.CheckSuspendThread();
@@ -136,22 +134,22 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                                     // added below, and the outer loop stops at its own check.
                                     if (this.IsSkip)
                                         break;
-                                    this.properties = historyDalModel.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
+                                    this.properties = instance.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
                                     foreach (PropertyInfo propertyInfo in this.properties)
                                     {
                                         PropertyMappingAttribute[] customAttributes = (PropertyMappingAttribute[])propertyInfo.GetCustomAttributes(typeof(PropertyMappingAttribute), true);
                                         // A property matches when its MatchName contains the
                                         // column name, ignoring case. Only the first matching
                                         // property is considered.
-                                        if (customAttributes != null && ((IEnumerable<PropertyMappingAttribute>)customAttributes).Count<PropertyMappingAttribute>() != 0 && (!string.IsNullOrEmpty(customAttributes[0].MatchName) && customAttributes[0].MatchName.ToLower().Contains(item.Name.ToLower())))
+                                        if (customAttributes != null && customAttributes.Length != 0 && (!string.IsNullOrEmpty(customAttributes[0].MatchName) && customAttributes[0].MatchName.ToLower().Contains(item.Name.ToLower())))
                                         {
                                             try
                                             {
-                                                if (instence.CheckPropertyTypeIsEqual(propertyInfo, propertyValue))
+                                                if (scanner.CheckPropertyTypeIsEqual(propertyInfo, propertyValue))
                                                 {
                                                     if (propertyInfo.PropertyType.Name.ToLower() == "string")
-                                                        propertyValue = (object)CommonTool.FilterTextContent(propertyValue.ToString());
-                                                    propertyInfo.SetValue((object)historyDalModel, propertyValue, (object[])null);
+                                                        propertyValue = CommonTool.FilterTextContent(propertyValue.ToString());
+                                                    propertyInfo.SetValue(instance, propertyValue);
                                                 }
                                                 break;
                                             }

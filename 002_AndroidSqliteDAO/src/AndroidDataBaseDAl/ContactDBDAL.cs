@@ -218,8 +218,8 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
 
             // Each key holds the columns of one recovered record; a record with no columns is
             // skipped rather than producing an empty contact.
-            Dictionary<string, List<Column>> jsonCasheList = JsonSerializer.Parse<Dictionary<string, List<Column>>>(jsonString);
-            if (jsonCasheList == null)
+            Dictionary<string, List<Column>> jsonCacheList = JsonSerializer.Parse<Dictionary<string, List<Column>>>(jsonString);
+            if (jsonCacheList == null)
                 return;
 
             if (ContactDelItemList == null)
@@ -229,10 +229,10 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
 
             DelDataSingleStand delSingle = DelDataSingleStand.CreateInstence();
 
-            foreach (string key in jsonCasheList.Keys)
+            foreach (string key in jsonCacheList.Keys)
             {
-                List<Column> colunmList = jsonCasheList[key];
-                if (colunmList == null || colunmList.Count == 0)
+                List<Column> columnList = jsonCacheList[key];
+                if (columnList == null || columnList.Count == 0)
                 {
                     continue;
                 }
@@ -252,7 +252,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
                     {
                         // Columns are found by their index in the table, which is why
                         // tableDelModels must hold the schema index of each field.
-                        Column column = colunmList.Find(delegate(Column t) { return t.columnIndex == item.Cid; });
+                        Column column = columnList.Find(delegate(Column t) { return t.columnIndex == item.Cid; });
                         if (column != null)
                         {
                             object objValue = delSingle.ConvertColumnHexTextToObject(column);
@@ -629,10 +629,10 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
             string tableName = "data";
             // Columns are taken into ContactsModel by its mapping names, so only the columns
             // declared there are read from each row.
-            List<ContactsModel> jsonCasheList = Query<ContactsModel>(dbPath, tableName);
-            if (jsonCasheList != null)
+            List<ContactsModel> jsonCacheList = Query<ContactsModel>(dbPath, tableName);
+            if (jsonCacheList != null)
             {
-                foreach (ContactsModel item in jsonCasheList)
+                foreach (ContactsModel item in jsonCacheList)
                 {
                     ContactDALModel model = new ContactDALModel();
                     model.RawContactId = item.RawContactId;

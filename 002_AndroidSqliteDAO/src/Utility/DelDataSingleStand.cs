@@ -21,12 +21,12 @@ namespace AndroidSqliteDAO.Utility
     {
         public delegate void GetJson(string jsonString);
 
-        private static readonly DelDataSingleStand instence = new DelDataSingleStand();
+        private static readonly DelDataSingleStand instance = new DelDataSingleStand();
         private static readonly UTF8Encoding strictUtf8 = new UTF8Encoding(false, true);
 
         public static DelDataSingleStand CreateInstence()
         {
-            return instence;
+            return instance;
         }
 
         /// <summary>What the live database says of the table.</summary>
