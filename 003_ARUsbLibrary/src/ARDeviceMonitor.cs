@@ -492,7 +492,7 @@ namespace ARUsbLibrary
         /// <param name="VPID"></param>
         private bool GetAdbDeviceStatus(string serialNumber, string VPID)
         {
-            bool flag = false;
+            bool isListed = false;
             List<AdbConnectDeviceModel> result = null;
             string errorCode = "";
 
@@ -537,7 +537,7 @@ namespace ARUsbLibrary
                 {
                     // true means adb listed the device in any state; only a missing device returns
                     // false and leads to the registry checks.
-                    flag = true;
+                    isListed = true;
                     if (adbModel.Status == DeviceStatus.Online)
                     {
                         //设备连接成功
@@ -574,7 +574,7 @@ namespace ARUsbLibrary
                 }
             }
 
-            return flag;
+            return isListed;
         }
         #endregion
             

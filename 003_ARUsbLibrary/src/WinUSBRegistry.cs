@@ -244,7 +244,7 @@ namespace ARUsbLibrary
 
             if (key2 != null)
             {
-                var tagetName = matchValue.ToLower();
+                var targetName = matchValue.ToLower();
                 
                 List<string> fList = new List<string>();
                 string[] subNames = key2.GetSubKeyNames();
@@ -258,7 +258,7 @@ namespace ARUsbLibrary
                 {
                     // Matches on substring, so the lower-cased "vid_18d1" selects every enum key
                     // with that vendor id, for any product id.
-                    if (!string.IsNullOrEmpty(mo) && mo.ToLower().Contains(tagetName))
+                    if (!string.IsNullOrEmpty(mo) && mo.ToLower().Contains(targetName))
                     {
                         fList.Add(mo);
                     }
@@ -266,7 +266,7 @@ namespace ARUsbLibrary
 
                 if (fList != null && fList.Count > 0)
                 {
-                    bool flag = false;
+                    bool found = false;
 
                    
                     
@@ -274,7 +274,7 @@ namespace ARUsbLibrary
                     foreach (string fileName in fList)
                     {
 
-                        if (flag)
+                        if (found)
                         {
                             break;
                         }
@@ -289,7 +289,7 @@ namespace ARUsbLibrary
                             {
                                 foreach (string subName2 in subNames2)
                                 {
-                                    if (flag)
+                                    if (found)
                                     {
                                         break;
                                     }
@@ -321,13 +321,13 @@ namespace ARUsbLibrary
                                                             // when the entity is absent or not OK.
                                                             if (pnp != null && pnp.Status == "OK")
                                                             {
-                                                                flag = true;
+                                                                found = true;
                                                                 flagADB = true;
                                                             }
                                                             else if(rKey3.GetValue("Mfg") !=null)
                                                             {
                                                                 //device desc is not null,but this pnp is null
-                                                                flag = true;
+                                                                found = true;
                                                                 flagADB = true;
                                                             }
                                                         }
@@ -409,7 +409,7 @@ namespace ARUsbLibrary
 
             if (key2 != null)
             {
-                var tagetName = matchValue.ToLower();
+                var targetName = matchValue.ToLower();
 
                 List<string> fList = new List<string>();
                 string[] subNames = key2.GetSubKeyNames();
@@ -421,7 +421,7 @@ namespace ARUsbLibrary
 
                 foreach (string mo in subNames)
                 {
-                    if (!string.IsNullOrEmpty(mo) && mo.ToLower().Contains(tagetName))
+                    if (!string.IsNullOrEmpty(mo) && mo.ToLower().Contains(targetName))
                     {
                         fList.Add(mo);
                     }
@@ -429,12 +429,12 @@ namespace ARUsbLibrary
 
                 if (fList != null && fList.Count > 0)
                 {
-                    bool flag = false;
+                    bool found = false;
                     
                     foreach (string fileName in fList)
                     {
 
-                        if (flag)
+                        if (found)
                         {
                             break;
                         }
@@ -449,7 +449,7 @@ namespace ARUsbLibrary
                             {
                                 foreach (string subName2 in subNames2)
                                 {
-                                    if (flag)
+                                    if (found)
                                     {
                                         break;
                                     }
@@ -476,7 +476,7 @@ namespace ARUsbLibrary
                                                         {
                                                             // Stops at the first interface whose description
                                                             // matches, so only that one sets the result.
-                                                            flag = true;
+                                                            found = true;
 
                                                             string PNPID = fileName+"\\"+subName2;
 
