@@ -77,11 +77,11 @@ namespace Core.Tracing.GA4.Utilities
                 return string.Empty;
             }
 
-            var ration = _json.GetType("Newtonsoft.Json.JsonConvert");
-            var serializeObject = ration.GetMethod("SerializeObject", new Type[] { typeof(Object) });
+            var jsonConvertType = _json.GetType("Newtonsoft.Json.JsonConvert");
+            var serializeObject = jsonConvertType.GetMethod("SerializeObject", new Type[] { typeof(Object) });
             // SerializeObject is static, so the target argument is ignored.
-            var rationResult = serializeObject.Invoke(_json, new[] { obj });
-            return rationResult?.ToString();
+            var serialized = serializeObject.Invoke(_json, new[] { obj });
+            return serialized?.ToString();
         }
 
         private void CommitToGA4(string postData)
@@ -114,8 +114,6 @@ namespace Core.Tracing.GA4.Utilities
                 // GetResponse throws WebException on 4xx/5xx; the catch below logs it as a
                 // warning.
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                var uploadStatusCodeResult = response.StatusCode.ToString();
-
                 string characterSet = response.CharacterSet;
                 Encoding responseEncoding = Encoding.UTF8;
 
@@ -128,7 +126,7 @@ namespace Core.Tracing.GA4.Utilities
                     using (Stream stream = response.GetResponseStream())
                     using (var reader = new StreamReader(stream, responseEncoding))
                     {
-                        var result = reader.ReadToEnd();
+                        reader.ReadToEnd();
                     }
                 }
 
