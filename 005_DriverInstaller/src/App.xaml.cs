@@ -31,25 +31,25 @@ namespace DriverInstaller
             InstallModel model = null;
             if (e.Args != null && e.Args.Count() > 0)
             {
-                string str = e.Args[0];
-                if (!string.IsNullOrEmpty(str))
+                string argument = e.Args[0];
+                if (!string.IsNullOrEmpty(argument))
                 {
                     model = new InstallModel();
                     // Empty pieces are dropped, so "abc;;drv;1234" still yields three parts:
                     // "abc", "drv" and "1234".
-                    string[] strList = str.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
-                    if (strList != null && strList.Count() == 3)
+                    string[] argumentParts = argument.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (argumentParts != null && argumentParts.Count() == 3)
                     {
-                        model.VPID = strList[0];
-                        model.DriverName = strList[1];
+                        model.VPID = argumentParts[0];
+                        model.DriverName = argumentParts[1];
                         // The third part is the caller's window handle as a decimal number, which
                         // becomes the reply target.
-                        model.WindowIntper = Int64.Parse(strList[2]);
+                        model.WindowIntper = Int64.Parse(argumentParts[2]);
                         LogMessager.WriteInfo("VPID" + model.VPID + "     DriverName:" + model.DriverName + "       WindowIntper:" + model.WindowIntper);
                     }
                     else
                     {
-                        LogMessager.WriteInfo("Args count:" + strList.Count());
+                        LogMessager.WriteInfo("Args count:" + argumentParts.Count());
                     }
                 }
                 else

@@ -63,20 +63,20 @@ namespace DriverInstaller.Driver
         public static void  CMDInstallDriver(string workPath)
         {
             OpenDispatcherTime();
-            string str = "";
-            string comdStr = "";
+            string changeFolderCommand = "";
+            string installCommand = "";
             if (Environment.Is64BitOperatingSystem)
             {
                 // "cd /d" changes the drive as well as the folder. The quotes keep paths with
                 // spaces intact.
-                str = "cd /d \"" + workPath + "\"";
+                changeFolderCommand = "cd /d \"" + workPath + "\"";
                 // /SW runs DPInst without showing its wizard.
-                comdStr = "dpinst_x64.exe /SW";
+                installCommand = "dpinst_x64.exe /SW";
             }
             else
             {
-                str = "cd /d \"" + workPath + "\"";
-                comdStr = "DPInst32.exe /SW";
+                changeFolderCommand = "cd /d \"" + workPath + "\"";
+                installCommand = "DPInst32.exe /SW";
             }
 
             try
@@ -93,8 +93,8 @@ namespace DriverInstaller.Driver
                 p.Start();
                 // The commands go to cmd's standard input in order: change folder, run the
                 // installer, then exit.
-                p.StandardInput.WriteLine(str);
-                p.StandardInput.WriteLine(comdStr);
+                p.StandardInput.WriteLine(changeFolderCommand);
+                p.StandardInput.WriteLine(installCommand);
                 // "exit" ends the shell once the installer returns, which lets ReadToEnd and
                 // WaitForExit complete.
                 p.StandardInput.WriteLine("exit");

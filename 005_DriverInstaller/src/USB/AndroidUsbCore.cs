@@ -205,7 +205,7 @@ namespace DriverInstaller.USB
         private static string createQueryPnpString(UInt16 VendorID, UInt16 ProductID, Guid ClassGuid)
         {
             //VID_11B7&PID_D006
-            string q1;
+            string idPattern;
             // In WQL LIKE, [_] matches a literal underscore, _ any single character and % any run,
             // so ____ stands for any four characters. A non-zero id is written as four uppercase
             // hex digits, so 0x1234 gives "1234".
@@ -213,33 +213,33 @@ namespace DriverInstaller.USB
             {
                 if (ProductID == 0)
                 {
-                    q1 = @"'%VID[_]____&PID[_]____%'";
+                    idPattern = @"'%VID[_]____&PID[_]____%'";
                 }
                 else
                 {
-                    q1 = @"'%VID[_]____&PID[_]" + ProductID.ToString("X4") + "%'";
+                    idPattern = @"'%VID[_]____&PID[_]" + ProductID.ToString("X4") + "%'";
                 }
             }
             else if (ProductID == 0)
             {
-                q1 = @"'%VID[_]" + VendorID.ToString("X4") + "&PID[_]____%'";
+                idPattern = @"'%VID[_]" + VendorID.ToString("X4") + "&PID[_]____%'";
             }
             else
             {
-                q1 = @"'%VID[_]" + VendorID.ToString("X4") + "&PID[_]" + ProductID.ToString("X4") + "%'";
+                idPattern = @"'%VID[_]" + VendorID.ToString("X4") + "&PID[_]" + ProductID.ToString("X4") + "%'";
             }
 
-            string q;
+            string query;
             if (ClassGuid == Guid.Empty)
             {
-                q = "SELECT * FROM Win32_PnPEntity WHERE PNPDeviceID LIKE" + q1;
+                query = "SELECT * FROM Win32_PnPEntity WHERE PNPDeviceID LIKE" + idPattern;
             }
             else
             {
                 // A non-empty class GUID is appended in braced "B" format as an extra filter.
-                q = "SELECT * FROM Win32_PnPEntity WHERE PNPDeviceID LIKE" + q1 + " AND ClassGuid='" + ClassGuid.ToString("B") + "'";
+                query = "SELECT * FROM Win32_PnPEntity WHERE PNPDeviceID LIKE" + idPattern + " AND ClassGuid='" + ClassGuid.ToString("B") + "'";
             }
-            return q;
+            return query;
         }
 
         /// <summary>
@@ -250,17 +250,17 @@ namespace DriverInstaller.USB
         private static ManagementObjectCollection getManagementObjectCollection(string queryString)
         {
             // Returns null, after logging, when building or running the query throws.
-            ManagementObjectCollection obj = null;
+            ManagementObjectCollection collection = null;
             try
             {
-                ManagementObjectSearcher objs = new ManagementObjectSearcher(queryString);
-                obj = objs.Get();
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(queryString);
+                collection = searcher.Get();
             }
             catch
             {
                 ToolsHelper.SysLog.LogMessager.WriteInfo("ManagementObjectSearcher get ManagementObjectCollection error!");
             }
-            return obj;
+            return collection;
         }
 
         /// <summary>
@@ -285,20 +285,20 @@ namespace DriverInstaller.USB
                     if (entity.Service != usbService && !string.IsNullOrEmpty(entity.PNPDeviceID))
                     {
                         string MI = "";
-                        int num = 0;
+                        int interfaceNumber = 0;
                         if (entity.PNPDeviceID.Contains("MI_"))
                         {
-                            string[] strs = entity.PNPDeviceID.Split('\\');
-                            foreach (string str in strs)
+                            string[] segments = entity.PNPDeviceID.Split('\\');
+                            foreach (string segment in segments)
                             {
-                                if (str.Contains("MI_"))
+                                if (segment.Contains("MI_"))
                                 {
                                     // Takes the text after the last MI_ in the segment, so
                                     // "VID_1234&PID_5678&MI_02" gives "02", which parses to 2 > 1
                                     // and makes the result true. A non-numeric tail parses to 0.
-                                    MI = str.Substring(str.LastIndexOf("MI_") + 3, str.Length - str.LastIndexOf("MI_") - 3);
-                                    int.TryParse(MI, out num);
-                                    if (num > 1)
+                                    MI = segment.Substring(segment.LastIndexOf("MI_") + 3, segment.Length - segment.LastIndexOf("MI_") - 3);
+                                    int.TryParse(MI, out interfaceNumber);
+                                    if (interfaceNumber > 1)
                                     {
                                         result = true;
                                         // This break only leaves the segment loop. The outer loop

@@ -42,45 +42,45 @@ namespace DriverInstaller.Utilities
         public  bool DeCompress(string filePath, string tagDirPath, int time)
         {
             bool result = false;
-            var tmp = Path.Combine(System.IO.Path.GetTempPath(), Path.GetFileNameWithoutExtension(filePath));
+            var tempFolder = Path.Combine(System.IO.Path.GetTempPath(), Path.GetFileNameWithoutExtension(filePath));
             CommonTools.KillProc("7z");
-            if (Directory.Exists(tmp))
+            if (Directory.Exists(tempFolder))
             {
-                Directory.Delete(tmp, true);
+                Directory.Delete(tempFolder, true);
             }
-            Directory.CreateDirectory(tmp);
+            Directory.CreateDirectory(tempFolder);
             for (int i = 0; i < time; i++)
             {
                 if (i != (time - 1))
                 {
-                    var arg = string.Format(" x  \"{0}\" -o\"{1}\" -r", filePath, tmp);
-                    var r = RunProcess(arg);
-                    if (!r)
+                    var arg = string.Format(" x  \"{0}\" -o\"{1}\" -r", filePath, tempFolder);
+                    var extracted = RunProcess(arg);
+                    if (!extracted)
                     {
                         result = false;
                         break;
                     }
-                    filePath = Path.Combine(tmp, Path.GetFileNameWithoutExtension(filePath));
+                    filePath = Path.Combine(tempFolder, Path.GetFileNameWithoutExtension(filePath));
                     Thread.Sleep(200);
                 }
                 else
                 {
                     var arg = string.Format(" x  \"{0}\" -o\"{1}\" -r", filePath, tagDirPath);
-                    var res = RunProcess(arg);
-                    if (!res)
+                    var extracted = RunProcess(arg);
+                    if (!extracted)
                     {
                         result = false;
                         break;
                     }
-                    DirectoryInfo t = new DirectoryInfo(tagDirPath);
-                    if ((t.GetFiles().Length + t.GetDirectories().Length) == 0)
+                    DirectoryInfo targetDir = new DirectoryInfo(tagDirPath);
+                    if ((targetDir.GetFiles().Length + targetDir.GetDirectories().Length) == 0)
                         result = false;
                     else
                         result = true;
                     Thread.Sleep(100);
                 }
             }
-            Directory.Delete(tmp, true);
+            Directory.Delete(tempFolder, true);
 
             return result;
         }

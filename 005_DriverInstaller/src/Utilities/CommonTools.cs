@@ -69,7 +69,7 @@ namespace DriverInstaller.Utilities
         /// <returns></returns>
         public static bool GetNameOfSigner(string filePath, string signerName)
         {
-            bool flag = false;
+            bool matched = false;
             try
             {
                 // The file's Authenticode signature and its chain to a trusted root are verified
@@ -87,19 +87,19 @@ namespace DriverInstaller.Utilities
                 // Corp, O=Example Corp" matches signerName "Example".
                 if (signName.Contains(signerName))
                 {
-                    flag = true;
+                    matched = true;
                 }
                 else
                 {
-                    flag = false;
+                    matched = false;
                 }
 
-                return flag;
+                return matched;
             }
             catch (Exception)
             {
             }
-            return flag;
+            return matched;
         }
 
         /// <summary>
@@ -399,8 +399,8 @@ namespace DriverInstaller.Utilities
                     if (reg.IsSubKeyExist())
                     {
 
-                        object obj = reg.ReadRegeditKey("AppData");
-                        appdatapath = obj.ToString();
+                        object appDataValue = reg.ReadRegeditKey("AppData");
+                        appdatapath = appDataValue.ToString();
                     }
                 }
                 catch (Exception)

@@ -319,25 +319,25 @@ namespace DriverInstaller.ViewModel
         /// 获取需要下载的驱动名称
         /// </summary>
         /// <param name="configPath">配置文件路径</param>
-        private string GetDonwloadFileName(string configPath)
+        private string GetDownloadFileName(string configPath)
         {
             if (!string.IsNullOrEmpty(_installModel.DriverName))
             {
-                object readedValue = null;
+                object readValue = null;
 
                 try
                 {
-                    readedValue = ToolsHelper.Plist.PListReadWrite.readPlist(configPath); 
+                    readValue = ToolsHelper.Plist.PListReadWrite.readPlist(configPath); 
                 }
                 catch (Exception exc)
                 {
                     ToolsHelper.SysLog.LogMessager.WriteInfo("Read config.plist exception:" + exc.Message);
                 }
 
-                if (readedValue is Dictionary<string, object>)
+                if (readValue is Dictionary<string, object>)
                 {
                     string fileName = "";
-                    Dictionary<string, object> valueDict = readedValue as Dictionary<string, object>;
+                    Dictionary<string, object> valueDict = readValue as Dictionary<string, object>;
                     if (valueDict.ContainsKey("configNames"))
                     {
                         List<object> namesList = valueDict["configNames"] as List<object>;
@@ -453,7 +453,7 @@ namespace DriverInstaller.ViewModel
 
                     if (webTool.DownlodToPC(localPath, webPath))
                     {
-                        string fileName = GetDonwloadFileName(localPath);
+                        string fileName = GetDownloadFileName(localPath);
 
                         #region 下载驱动文件
 
@@ -464,20 +464,20 @@ namespace DriverInstaller.ViewModel
 
                         if (webTool.DownlodToPC(driverPath, webDriverPath))
                         {
-                            object readedValue = null;
+                            object readValue = null;
 
                             try
                             {
-                                readedValue = ToolsHelper.Plist.PListReadWrite.readPlist(driverPath); 
+                                readValue = ToolsHelper.Plist.PListReadWrite.readPlist(driverPath); 
                             }
                             catch (Exception exc)
                             {
                                 ToolsHelper.SysLog.LogMessager.WriteInfo("Read config.plist exception:" + exc.Message);
                             }
 
-                            if (readedValue is Dictionary<string, object>)
+                            if (readValue is Dictionary<string, object>)
                             {
-                                Dictionary<string, object> valueDict = readedValue as Dictionary<string, object>;
+                                Dictionary<string, object> valueDict = readValue as Dictionary<string, object>;
                                 if (valueDict.ContainsKey("currency"))
                                 {
                                     _donwloadDict = valueDict["currency"] as Dictionary<string, object>;
@@ -898,7 +898,7 @@ namespace DriverInstaller.ViewModel
 
             bool isInfSuccess = true;
 
-            string installDirector = "";
+            string installDirectory = "";
 
             //处理inf文件
             string driverInfFilePath = driverPaths.Find(d => d.EndsWith(".inf")||d.EndsWith(".INF"));
@@ -908,16 +908,16 @@ namespace DriverInstaller.ViewModel
             }
             else
             {
-                installDirector = Path.GetDirectoryName(driverInfFilePath);
+                installDirectory = Path.GetDirectoryName(driverInfFilePath);
             }
 
             if (isInfSuccess)
             {
                 string targetPath = "";
-                PreparingInstallInfFile(out targetPath, installDirector);
+                PreparingInstallInfFile(out targetPath, installDirectory);
                 if (!string.IsNullOrEmpty(targetPath) && File.Exists(targetPath))
                 {
-                    DriverService.CMDInstallDriver(installDirector);
+                    DriverService.CMDInstallDriver(installDirectory);
                     SendInstallResultToView(true);
                 }
             }
@@ -1088,12 +1088,12 @@ namespace DriverInstaller.ViewModel
                 }
 
                 int i = 0;
-                foreach (XElement elemt in xdoc.Root.Element("Ad").Elements("pic"))
+                foreach (XElement picElement in xdoc.Root.Element("Ad").Elements("pic"))
                 {
                     i++;
-                    string url = elemt.Element("Url") != null ? elemt.Element("Url").Value.Trim() : "";
-                    string product = elemt.Element("Des") != null ? elemt.Element("Des").Value.Trim() : "";
-                    string isReplace = elemt.Element("Replace") != null ? elemt.Element("Replace").Value.Trim() : "";
+                    string url = picElement.Element("Url") != null ? picElement.Element("Url").Value.Trim() : "";
+                    string product = picElement.Element("Des") != null ? picElement.Element("Des").Value.Trim() : "";
+                    string isReplace = picElement.Element("Replace") != null ? picElement.Element("Replace").Value.Trim() : "";
 
                     ADInfo adInfo = new ADInfo() { ADID = i, ADPictrueUrl= url, ADProductUrl= product };
                     if (!string.IsNullOrEmpty(isReplace) && isReplace.ToLower() == "true")
@@ -1121,7 +1121,7 @@ namespace DriverInstaller.ViewModel
                 IEnumerable<XElement> packNodes = xdoc.Root.Elements("Packs").Where(e => e.Attribute("visitor").Value.Trim() == visitor);
                 if (packNodes != null && packNodes.Count() > 0)
                 {
-                    IEnumerable<XElement> urlNodes = packNodes.First().Elements("Pack").Select(ee => ee);
+                    IEnumerable<XElement> urlNodes = packNodes.First().Elements("Pack");
                     if (urlNodes != null && urlNodes.Count() > 0)
                     {
                         if (UrlDics == null)
@@ -1136,14 +1136,14 @@ namespace DriverInstaller.ViewModel
                         foreach (XElement oneElement in urlNodes)
                         {
                             string oneDriverName = oneElement.Attribute("packer").Value;
-                            string value1 = oneElement.Element("Md5").Value.Trim();
-                            string value2 = oneElement.Element("Url").Value.Trim();
+                            string md5Value = oneElement.Element("Md5").Value.Trim();
+                            string urlValue = oneElement.Element("Url").Value.Trim();
                             if (!string.IsNullOrEmpty(oneDriverName) && oneDriverName.ToLower() == _installModel.DriverName.ToLower())
                             {
-                                if (!string.IsNullOrEmpty(value2) 
-                                    && !string.IsNullOrEmpty(value1))
+                                if (!string.IsNullOrEmpty(urlValue) 
+                                    && !string.IsNullOrEmpty(md5Value))
                                 {
-                                    UrlDics.Add(value1, value2);
+                                    UrlDics.Add(md5Value, urlValue);
                                     break;
                                 }
                             }
