@@ -50,14 +50,14 @@ namespace ToolsHelper.BackupTools
         public static byte[] ReverseBytes(byte[] inArray, int offset, int count)
         {
             int highIndex = count;
-            byte[] reverted = new byte[count];
+            byte[] reversed = new byte[count];
             for (int i = offset; i < offset + count; i++)
             {
                 // highIndex starts at count, so the first source byte lands in the last slot.
-                reverted[--highIndex] = inArray[i];
+                reversed[--highIndex] = inArray[i];
             }
 
-            return reverted;
+            return reversed;
         }
     }
 }

@@ -13,32 +13,32 @@ namespace ToolsHelper.BackupTools
         public static short ToInt16(byte[] value, int startIndex)
         {
 
-            return (!(BitConverter.IsLittleEndian)) ?
+            return !BitConverter.IsLittleEndian ?
                 BitConverter.ToInt16(LittleEndianBitConverter.ReverseBytes(value, startIndex, 2), 0) :
                  BitConverter.ToInt16(value, startIndex);
         }
         public static ushort ToUInt16(byte[] value, int startIndex)
         {
-            return (!(BitConverter.IsLittleEndian)) ?
+            return !BitConverter.IsLittleEndian ?
                 BitConverter.ToUInt16(LittleEndianBitConverter.ReverseBytes(value, startIndex, 2), 0) :
                  BitConverter.ToUInt16(value, startIndex);
         }
         public static int ToInt32(byte[] value, int startIndex)
         {
-            return (!(BitConverter.IsLittleEndian)) ?
+            return !BitConverter.IsLittleEndian ?
                 BitConverter.ToInt32(LittleEndianBitConverter.ReverseBytes(value, startIndex, 4), 0) :
                  BitConverter.ToInt32(value, startIndex);
         }
         public static uint ToUInt32(byte[] value, int startIndex)
         {
 
-            return (!(BitConverter.IsLittleEndian)) ?
+            return !BitConverter.IsLittleEndian ?
                 BitConverter.ToUInt32(LittleEndianBitConverter.ReverseBytes(value, startIndex, 4), 0) :
                  BitConverter.ToUInt32(value, startIndex);
         }
         public static long ToInt64(byte[] value, int startIndex)
         {
-            return (!(BitConverter.IsLittleEndian)) ?
+            return !BitConverter.IsLittleEndian ?
                 BitConverter.ToInt64(LittleEndianBitConverter.ReverseBytes(value, startIndex, 8), 0) :
                  BitConverter.ToInt64(value, startIndex);
         }
@@ -47,7 +47,7 @@ namespace ToolsHelper.BackupTools
         /// </summary>
         public static byte[] ToLittleEndianBytes(byte[] value, int startIndex)
         {
-            if (!(BitConverter.IsLittleEndian))
+            if (!BitConverter.IsLittleEndian)
             {
                 // Reverses value.Length bytes from startIndex, so any startIndex above zero reads
                 // past the end and throws.
@@ -66,13 +66,13 @@ namespace ToolsHelper.BackupTools
         private static byte[] ReverseBytes(byte[] inArray, int offset, int count)
         {
             int highIndex = count;
-            byte[] reverted = new byte[count];
+            byte[] reversed = new byte[count];
             for (int i = offset; i < offset + count; i++)
             {
-                reverted[--highIndex] = inArray[i];
+                reversed[--highIndex] = inArray[i];
             }
 
-            return reverted;
+            return reversed;
         }
     }
 }

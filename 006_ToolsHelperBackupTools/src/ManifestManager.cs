@@ -68,7 +68,7 @@ namespace ToolsHelper.BackupTools
             {
                 MbFileModelList.Clear();
             }
-            var DomainFiles = new Dictionary<string, List<ManifestDataModel>>();
+            var domainFiles = new Dictionary<string, List<ManifestDataModel>>();
             if (!String.IsNullOrEmpty(BackUpFolder) && Directory.Exists(BackUpFolder))
             {
                 // iosVersion must be set before this call or this line throws. For major version
@@ -91,15 +91,15 @@ namespace ToolsHelper.BackupTools
                         GetBackUpFileInfo(BackUpFolder, record.key, record.Path, fileRecord);
                         // Records are grouped by exact Domain string. A null Domain would throw
                         // when used as a dictionary key.
-                        if (!DomainFiles.ContainsKey(record.Domain))
+                        if (!domainFiles.ContainsKey(record.Domain))
                         {
                             var items = new List<ManifestDataModel>();
                             items.Add(fileRecord);
-                            DomainFiles.Add(record.Domain, items);
+                            domainFiles.Add(record.Domain, items);
                         }
                         else
                         {
-                            DomainFiles[record.Domain].Add(fileRecord);
+                            domainFiles[record.Domain].Add(fileRecord);
                         }
                         // Keeps a flat list in the same order as MbFileList alongside the grouped
                         // view.
@@ -107,7 +107,7 @@ namespace ToolsHelper.BackupTools
                     }
                 }
             }
-            return DomainFiles;
+            return domainFiles;
         }
         #region private method
 
@@ -116,65 +116,65 @@ namespace ToolsHelper.BackupTools
         /// <summary>
         /// 获取备份文件信息
         /// </summary>
-        /// <param name="BackUpFolder"></param>
+        /// <param name="backUpFolder"></param>
         /// <param name="key"></param>
         /// <param name="path"></param>
-        /// <param name="ManifestDataItem"></param>
-        private void GetBackUpFileInfo(string BackUpFolder, string key, string path, ManifestDataModel ManifestDataItem)
+        /// <param name="fileRecord"></param>
+        private void GetBackUpFileInfo(string backUpFolder, string key, string path, ManifestDataModel fileRecord)
         {
-            if (string.IsNullOrEmpty(BackUpFolder))
+            if (string.IsNullOrEmpty(backUpFolder))
             {
                 return;
             }
 
-            string BackUpFilePath = "";
+            string backUpFilePath = "";
             // Major version 10 and later store each file in a subfolder named by the first two
             // characters of its key. For example, key "ab12..." maps to Folder\ab\ab12..., while
             // older versions map it to Folder\ab12.... A key shorter than two characters throws
             // here.
             if (iosVersion.Major >= 10)
             {
-                BackUpFilePath = Path.Combine(Path.Combine(BackUpFolder, key.Substring(0, 2)), key);
+                backUpFilePath = Path.Combine(Path.Combine(backUpFolder, key.Substring(0, 2)), key);
             }
             else
             {
-                BackUpFilePath = Path.Combine(BackUpFolder, key);
+                backUpFilePath = Path.Combine(backUpFolder, key);
             }
 
-            ManifestDataItem.FileBackUpPath = BackUpFilePath;
-            FileInfo fileinfo;
+            fileRecord.FileBackUpPath = backUpFilePath;
+            FileInfo fileInfo;
 
-            if (System.IO.File.Exists(BackUpFilePath))
+            if (System.IO.File.Exists(backUpFilePath))
             {
                 // The file name is the last segment after '/'. A path ending in '/' yields an
                 // empty name.
-                string[] filelist = path.Split('/');
-                if (filelist != null && filelist.Length > 0)
+                string[] pathParts = path.Split('/');
+                if (pathParts != null && pathParts.Length > 0)
                 {
-                    ManifestDataItem.FileName = filelist[filelist.Length - 1];
+                    fileRecord.FileName = pathParts[pathParts.Length - 1];
                 }
                 // A failure reading size or time is ignored, so the file is still marked as
                 // existing with size 0 and an empty time.
                 try
                 {
-                    fileinfo = new FileInfo(BackUpFilePath);
-                    ManifestDataItem.FileSize = fileinfo.Length;
+                    fileInfo = new FileInfo(backUpFilePath);
+                    fileRecord.FileSize = fileInfo.Length;
                     // This is the backup copy's creation time on this machine, formatted with a
                     // 24-hour clock.
-                    ManifestDataItem.EditTime = fileinfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                    fileRecord.EditTime = fileInfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
                 }
                 catch (Exception)
                 {
                 }
-                ManifestDataItem.IsFileExist = true;//文件存在
+                fileRecord.IsFileExist = true;//文件存在
             }
             else
             {
                 // For a missing file the time shown is the backup folder's creation time, and size
                 // stays 0.
-                fileinfo = new FileInfo(BackUpFolder);
-                ManifestDataItem.EditTime = fileinfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
-                ManifestDataItem.IsFileExist = false;//文件不存在
+                fileInfo = new FileInfo(backUpFolder);
+                fileRecord.EditTime = fileInfo.CreationTime.ToString("yyyy-MM-dd HH:mm:ss");
+                fileRecord.IsFileExist = false;//文件不存在
             }
         }
         #endregion

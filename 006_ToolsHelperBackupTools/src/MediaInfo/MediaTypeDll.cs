@@ -82,7 +82,7 @@ namespace ToolsHelper.MediaInfo
         public string Get(StreamKind streamKind, int streamNumber, string parameter)
         {
             // kindOfInfo 1 is the field's text, kindOfSearch 0 the field's name.
-            return Marshal.PtrToStringUTF8(MediaInfoA_Get(handle, (IntPtr)streamKind, (IntPtr)streamNumber, parameter, (IntPtr)1, IntPtr.Zero));
+            return Marshal.PtrToStringUTF8(MediaInfoA_Get(handle, (IntPtr)streamKind, streamNumber, parameter, 1, IntPtr.Zero));
         }
     }
 }
