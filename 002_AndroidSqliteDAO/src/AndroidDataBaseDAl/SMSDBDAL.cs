@@ -52,7 +52,7 @@ namespace AndroidSqliteDAO.AndroidDataBaseDAl
         /// Seeded from the current time and incremented once per recovered Google row in
         /// GetGoolgleResultJson. Nothing in this file reads it back.
         /// </summary>
-        double deleChatTimeSpan = Tools.ConvertCurrentToHightTime();
+        double deleChatTimeSpan = Tools.GetCurrentUnixMilliseconds();
         
         #region initialize data region
 

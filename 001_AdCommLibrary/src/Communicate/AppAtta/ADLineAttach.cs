@@ -97,7 +97,7 @@ namespace AdCommLibrary.Communicate.AppAtta
             catch (System.IO.IOException ex)
             {
                 // HResult 112 maps to "0039", other IO errors to "0010".
-                if (ToolsHelper.Tool.Tools.HResultPublic(ex) == 112)//磁盘空间不足
+                if (ToolsHelper.Tool.Tools.GetWin32ErrorCode(ex) == 112)//磁盘空间不足
                     result = "0039";
                 else
                     result = "0010";

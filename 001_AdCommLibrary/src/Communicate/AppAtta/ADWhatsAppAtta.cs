@@ -143,7 +143,7 @@ namespace AdCommLibrary.Communicate.AppAtta
             catch (System.IO.IOException ex)
             {
                 // HResult 112 gives "0039", any other error gives "0010".
-                if (ToolsHelper.Tool.Tools.HResultPublic(ex) == 112)
+                if (ToolsHelper.Tool.Tools.GetWin32ErrorCode(ex) == 112)
                     message = "0039";
                 else
                     message = "0010";

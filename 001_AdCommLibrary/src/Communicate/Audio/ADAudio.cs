@@ -131,7 +131,7 @@ namespace AdCommLibrary.Communicate.Audio
             catch (IOException ex)
             {
                 // HResult 112 maps to "0039" for a full disk, any other IO error to "0010".
-                if (ToolsHelper.Tool.Tools.HResultPublic(ex) == 112)//磁盘空间不足
+                if (ToolsHelper.Tool.Tools.GetWin32ErrorCode(ex) == 112)//磁盘空间不足
                     result = "0039";
                 else
                     result = "0010";

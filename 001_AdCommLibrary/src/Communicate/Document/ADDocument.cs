@@ -233,7 +233,7 @@ namespace AdCommLibrary.Communicate.Document
             }
             catch (IOException exception)
             {
-                if (ToolsHelper.Tool.Tools.HResultPublic(exception) == 112)//-2147024784
+                if (ToolsHelper.Tool.Tools.GetWin32ErrorCode(exception) == 112)//-2147024784
                 {
                     execResult = "0039";
                 }

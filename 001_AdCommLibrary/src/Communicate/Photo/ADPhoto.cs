@@ -507,7 +507,7 @@ namespace AdCommLibrary.Communicate.Photo
             {
                 // HResult 112 is the Win32 "disk full" code, which is reported separately as
                 // "0039".
-                if (ToolsHelper.Tool.Tools.HResultPublic(ex) == 112) //磁盘空间不足
+                if (ToolsHelper.Tool.Tools.GetWin32ErrorCode(ex) == 112) //磁盘空间不足
                 {
                     resultStr = "0039";
                 }

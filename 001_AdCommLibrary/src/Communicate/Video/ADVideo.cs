@@ -202,7 +202,7 @@ namespace AdCommLibrary.Communicate.Video
                 // A Win32 disk-full error code in the exception's HResult gets its own result
                 // code, so callers can tell a full disk apart from other I/O failures.
                 const int HR_ERROR_DISK_FULL = 112;
-                if (ToolsHelper.Tool.Tools.HResultPublic(ioEx) == HR_ERROR_DISK_FULL)//磁盘空间不够无法导出
+                if (ToolsHelper.Tool.Tools.GetWin32ErrorCode(ioEx) == HR_ERROR_DISK_FULL)//磁盘空间不够无法导出
                 {
                     result = "0039";
                 }
